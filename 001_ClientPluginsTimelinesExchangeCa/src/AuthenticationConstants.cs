@@ -1,0 +1,11 @@
+namespace ClientPlugins.Timelines.ExchangeCalendar
+{
+    public static class AuthenticationConstants
+    {
+        public const string ClientId = "YOUR_CLIENT_ID";
+        
+        public const string ReplyUri = "http://localhost";
+
+        public static string[] GraphScopes = {"openid", "profile", "offline_access", "Calendars.ReadWrite"};
+    }
+}

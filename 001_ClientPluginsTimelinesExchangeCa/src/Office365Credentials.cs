@@ -1,0 +1,51 @@
+using System;
+using System.Linq;
+
+namespace ClientPlugins.Timelines.ExchangeCalendar
+{
+    public class Office365Credentials
+    {
+        internal DateTimeOffset ValidUntilUtc { get; private set; }
+        internal string AccessToken { get; private set; }
+        internal string Email { get; private set; }
+        internal byte[] SerializedTokenCache { get; private set; }
+        internal string SerializedTokenCacheFormat { get; private set; }
+
+        public Office365Credentials(DateTimeOffset validUntilUtc, string accessToken, string email, byte[] serializedTokenCache)
+        {
+            ValidUntilUtc = validUntilUtc;
+            AccessToken = accessToken;
+            Email = email;
+            SerializedTokenCache = serializedTokenCache;
+        }
+
+        public Office365Credentials()
+        {
+        }
+
+        public void SetGlobalCredentials(Microsoft.Identity.Client.AuthenticationResult authResult, byte[] serializedTokenCache, string serializedTokenCacheFormat)
+        {
+            ValidUntilUtc = authResult.ExpiresOn.ToUniversalTime();
+            AccessToken = authResult.AccessToken;
+            Email = authResult.Account.Username;
+            SerializedTokenCacheFormat = serializedTokenCacheFormat;
+            SerializedTokenCache = serializedTokenCache;
+        }
+
+        public void SetGlobalCredentialsFromTimelineOptions(ExchangeCalendarTimeline timeline)
+        {
+            try
+            {
+                ValidUntilUtc = DateTimeOffset.Parse(timeline.ValidUntilUtc);
+            }
+            catch (FormatException)
+            {
+                ValidUntilUtc = DateTimeOffset.MinValue;
+            }
+            AccessToken = timeline.AccessToken;
+            SerializedTokenCache = timeline.SerializedTokenCache.Select(a => (byte)a).ToArray();
+            SerializedTokenCacheFormat = timeline.SerializedTokenCacheFormat;
+        }
+
+    }
+}

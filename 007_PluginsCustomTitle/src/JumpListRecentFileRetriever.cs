@@ -1,0 +1,237 @@
+using JumpList;
+using JumpList.Automatic;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.IO;
+using Finkit.ManicTime.Shared;
+
+namespace Plugins.CustomTitle
+{
+    public class JumpListRecentFileRetriever
+    {
+        private readonly TimeSpan _howOld;
+
+        private readonly TimeSpan _softCacheTime;
+        private readonly string[] _excludedTypes = [".luckytemplate", ".metadata"];
+
+        private readonly Dictionary<string, AutomaticDestinationWithTimestamp>
+            _cachedDestinations = new Dictionary<string, AutomaticDestinationWithTimestamp>();
+
+        private readonly LruCache<int, string> _documentsCache = new LruCache<int, string>(
+                capacity: 8,
+                timeToLive: TimeSpan.FromHours(1)
+            );
+
+        private readonly object _lock = new();
+
+        private bool _isEncodingProviderRegistered;
+        private bool _isEnabled;
+
+        public bool IsEnabled
+        {
+            get => _isEnabled;
+            private set => _isEnabled = value;
+        }
+
+        public void SetIsEnabled(bool enabled)
+        {
+            IsEnabled = enabled;
+            if (enabled)
+            {
+                EnsureEncodingRegistered();
+            }
+        }
+
+        public JumpListRecentFileRetriever()
+        {
+
+            _howOld = TimeSpan.FromDays(7);
+            _softCacheTime = TimeSpan.FromHours(7);
+        }
+
+        private (string? TrackingName, string? DocumentPath, DateTimeOffset? lastModified) GetNewerDocument(
+            string searchPattern)
+        {
+            RefreshCache();
+            return GetNewerDocument(searchPattern, _cachedDestinations.Values.ToArray());
+        }
+
+        private (string? TrackingName, string? DocumentPath, DateTimeOffset?) GetNewerDocument(
+            AutomaticDestinationWithTimestamp currentIdentified,
+            string searchString)
+        {
+            RefreshCache(currentIdentified);
+            var result = GetNewerDocument(searchString, currentIdentified);
+            return result.IsNull() is false ? result : GetNewerDocument(searchString);
+        }
+
+        private AutomaticDestinationWithTimestamp? GetAppCache(int processId)
+        {
+            var path = _documentsCache.GetValueOrDefault(processId);
+            if (path is null)
+            {
+                return null;
+            }
+            return _cachedDestinations.GetValueOrDefault(path);
+        }
+
+        private (string? TrackingName, string? DocumentPath, DateTimeOffset? lastModified) GetNewerDocument(
+            string searchString,
+            params AutomaticDestinationWithTimestamp[] automaticDestinations)
+        {
+            var document = automaticDestinations
+                .SelectMany(x => x.AutomaticDestination.DestListEntries.Select(y => new
+                {
+                    Entry = y,
+                    AppId = x.AutomaticDestination.AppId.AppId,
+                }))
+                .Where(x => x.Entry.Path.Contains(searchString, StringComparison.OrdinalIgnoreCase))
+                .Select(x =>
+                {
+                    try
+                    {
+                        return new
+                        {
+                            FilePath = x.Entry.Path,
+                            DocumentPath = Path.GetFileName(x.Entry.Path),
+                            LastModified = x.Entry.LastModified,
+                            TrackingName = x.AppId,
+                        };
+                    }
+                    catch (Exception)
+                    {
+                        return null;
+                    }
+                })
+                .Where(x => x is not null)
+                .OrderByDescending(x => x!.LastModified)
+                .ToArray()
+                .FirstOrDefault(x => IsDirectChildOf(x!.DocumentPath, searchString));
+
+            return document switch
+            {
+                null => default(ValueTuple<string?, string?, DateTimeOffset?>),
+                _ => (document.TrackingName, document.FilePath, document.LastModified),
+            };
+        }
+
+
+        private void RefreshCache(AutomaticDestinationWithTimestamp? ignoreMe = null)
+        {
+
+            var files = GetFiles(ignoreMe?.AutomaticDestination.SourceFile);
+
+            for (var i = 0; i < files.Length; i++)
+            {
+                var entry = files[i];
+                var cached = _cachedDestinations.GetValueOrDefault(entry.FileName);
+                if (cached != null)
+                {
+                    if (entry.LastWriteTime <= cached.Timestamp)
+                    {
+                        continue;
+                    }
+                }
+
+                var destination = JumpList.JumpList.LoadAutoJumplist(entry.FilePath);
+                _cachedDestinations[entry.FileName] = new AutomaticDestinationWithTimestamp(destination, entry.LastWriteTime);
+            }
+
+            var staleAppIds = _cachedDestinations.Values.Where(IsTooOld).Select(x => x.AutomaticDestination.AppId.AppId).ToArray();
+            for (var i = 0; i < staleAppIds.Length; i++)
+            {
+                var appId = staleAppIds[i];
+                _cachedDestinations.Remove(appId);
+            }
+        }
+        internal class RecentFileEntry(
+            string filePath,
+            string fileName,
+            DateTime lastWriteTime)
+        {
+            public string FilePath => filePath;
+            public string FileName => fileName;
+            public DateTime LastWriteTime => lastWriteTime;
+
+            public static RecentFileEntry Create(
+                string filePath,
+                DateTime lastwritetime)
+            {
+                var name = Path.GetFileNameWithoutExtension(filePath);
+
+                return new RecentFileEntry(filePath, name, lastwritetime);
+            }
+        }
+        private RecentFileEntry[] GetFiles(string? ignoreFilePath)
+        {
+            if (ignoreFilePath is not null)
+            {
+                FileInfo file = new FileInfo(ignoreFilePath);
+                var fileInfo = RecentFileEntry.Create(ignoreFilePath, file.LastWriteTime);
+
+                return
+                [
+                    fileInfo,
+                ];
+            }
+            var fileInfos = new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Microsoft\Windows\Recent\AutomaticDestinations")).GetFiles("*.automaticDestinations-ms")
+                .Select(x => RecentFileEntry.Create(x.FullName, x.LastWriteTime));
+            return fileInfos
+                .Where(IsValidExtension)
+                .ToArray();
+        }
+
+        internal static bool IsDirectChildOf(
+            string? extension,
+            string searchString)
+        {
+            if (string.IsNullOrEmpty(extension))
+            {
+                return false;
+            }
+            if (!extension.StartsWith(searchString, StringComparison.OrdinalIgnoreCase))
+            {
+                return false;
+            }
+            var remainder = extension.Substring(searchString.Length);
+            if (remainder.StartsWith("-"))
+            {
+                //validate there's only 1 "-" in remainder
+                return remainder.LastIndexOf('-') == remainder.IndexOf('-');
+            }
+            return remainder == string.Empty;
+        }
+
+        private bool IsTooOld(AutomaticDestinationWithTimestamp destinationListEntries)
+        {
+            return destinationListEntries.Timestamp < DateTime.Today.Subtract(_howOld);
+        }
+
+        private bool IsValidExtension(RecentFileEntry fileSystemInfo)
+        {
+
+            if (fileSystemInfo.LastWriteTime <= DateTime.Today.Subtract(_howOld))
+            {
+                return false;
+            }
+
+            return _excludedTypes.Contains(fileSystemInfo.FileName) is false;
+        }
+        private void EnsureEncodingRegistered()
+        {
+            lock (_lock)
+            {
+                if (_isEncodingProviderRegistered)
+                {
+                    return;
+                }
+                Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+                _isEncodingProviderRegistered = true;
+            }
+        }
+    }
+
+
+}
