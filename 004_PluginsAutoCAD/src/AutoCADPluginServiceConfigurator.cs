@@ -1,5 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using Finkit.ManicTime.Common.Win32.COM;
+using Finkit.ManicTime.Shared.Logging;
 using ManicTime;
 using Microsoft.Extensions.DependencyInjection;
 using ManicTime.Client.Tracker;
@@ -28,5 +33,40 @@ namespace Plugins.AutoCAD
         }
 
         readonly Dictionary<string, DocumentInfo> englishDocuments = new();
+
+        protected override DocumentInfo GetDocumentInfo(ApplicationInfo application)
+        {
+            for (var attempt = 1; ; attempt++)
+            {
+                try
+                {
+                    var app = MarshalEx.GetActiveObject("AutoCAD.Application");
+                    var document = InvokeProperty(app, "ActiveDocument");
+                    var fullName = (string)InvokeProperty(document, "FullName");
+                    return englishDocuments[application.WindowTitle] = new DocumentInfo
+                    {
+                        DocumentGroupName = Path.GetFileName(fullName),
+                        DocumentName = fullName,
+                        DocumentType = "Drawing",
+                    };
+                }
+                catch (Exception ex) when ((uint)(ex.InnerException ?? ex).HResult == RpcServerCallRetryLater)
+                {
+                    if (attempt == 3)
+                        return englishDocuments.GetValueOrDefault(application.WindowTitle);
+                    Thread.Sleep(100);
+                }
+                catch (Exception ex)
+                {
+                    ApplicationLog.WriteError(ex);
+                    return null;
+                }
+            }
+        }
+
+        private static object InvokeProperty(object target, string name)
+        {
+            return target.GetType().InvokeMember(name, BindingFlags.GetProperty, null, target, null);
+        }
     }
 }

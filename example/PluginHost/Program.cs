@@ -1,0 +1,85 @@
+// The example plays the host's part: it loads the parts through the host stand-in's plug-in loading and runs
+// what a session file lists (settings, a data dir, windows, running application objects).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Text.Json;
+using AutoCAD;
+using Finkit.ManicTime.Common.Win32.COM;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
+using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using ManicTime.Client.Tracker.Win;
+
+string[] pluginAssemblies = ["Plugins.AutoCAD", "Plugins.BluebeamRevu"];
+
+var sessionPath = Path.GetFullPath(args.Length > 0 ? args[0] : Path.Combine(AppContext.BaseDirectory, "session", "session.json"));
+var sessionDir = Path.GetDirectoryName(sessionPath)!;
+var session = JsonSerializer.Deserialize<Session>(File.ReadAllText(sessionPath), new JsonSerializerOptions { PropertyNameCaseInsensitive = true })!;
+
+// The data dir holds what the host and Windows would keep in the user's folders.
+var dataDir = Path.Combine(sessionDir, session.DataDir);
+Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(dataDir, "local"));
+foreach (var (target, source) in session.Files)
+{
+    var targetPath = Path.Combine(dataDir, target);
+    Directory.CreateDirectory(Path.GetDirectoryName(targetPath)!);
+    File.Copy(Path.Combine(sessionDir, source), targetPath, true);
+}
+
+var appSettings = new GlobalAppSettings(dataDir);
+foreach (var (key, value) in session.Settings)
+    appSettings.Set(key, value.ValueKind switch
+    {
+        JsonValueKind.True => true,
+        JsonValueKind.False => false,
+        JsonValueKind.Number => value.GetInt32(),
+        _ => value.GetString()
+    });
+
+foreach (var application in session.ApplicationObjects)
+    MarshalEx.Register(application.ProgId, new AcadApplication(application.ActiveDocument));
+
+var loader = new PluginLoader(appSettings);
+foreach (var name in pluginAssemblies)
+{
+    try
+    {
+        loader.Load(Assembly.Load(name));
+    }
+    catch (Exception ex)
+    {
+        Console.WriteLine($"plug-in {name} failed: {ex.Message}");
+    }
+}
+
+foreach (var window in session.Windows)
+{
+    WindowsFunctions.SetWindowText((nint)window.Handle, window.Title);
+    Console.WriteLine($"window {window.Handle} {window.ProcessName} {window.MajorVersion}: \"{window.Title}\"");
+    var found = loader.GetDocument(new ApplicationInfo
+    {
+        WindowHandle = (nint)window.Handle,
+        WindowTitle = window.Title,
+        ProcessName = window.ProcessName,
+        ProcessId = window.ProcessId,
+        ProductMajorPart = window.MajorVersion
+    });
+    Console.WriteLine(found is var (document, retreiver)
+        ? $"  document: {document.DocumentName} (group: {document.DocumentGroupName}, type: {document.DocumentType}) by {retreiver.GetType().Name}"
+        : "  document: none");
+    var status = loader.GetApplicationStatus(new ActiveProcess { ProcessName = window.ProcessName, ProductMajorPart = window.MajorVersion }, (nint)window.Handle);
+    Console.WriteLine($"  status: {status?.ToString() ?? "none"}");
+}
+
+record Session(
+    string DataDir,
+    Dictionary<string, JsonElement> Settings,
+    Dictionary<string, string> Files,
+    ApplicationObject[] ApplicationObjects,
+    Window[] Windows);
+
+record ApplicationObject(string ProgId, string ActiveDocument);
+
+record Window(long Handle, string ProcessName, int ProcessId, int MajorVersion, string Title);

@@ -1,0 +1,110 @@
+// Stand-in of the host's plug-in loading: per plug-in assembly a context and a service collection with the
+// host's services, the assembly's configurators run on it, its [Plugin] classes created, and each registered
+// document retriever and status provider created on its own, a failure logged and skipped.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.Logging;
+using ManicTime;
+using ManicTime.Client.Tracker.EventTracking.Handlers.StatusTracking;
+using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager
+{
+    public class PluginLoader(GlobalAppSettings appSettings)
+    {
+        private readonly List<(int CallOrder, IDocumentRetreiver Retreiver)> _documentRetreivers = new();
+
+        public List<object> Plugins { get; } = new();
+        public List<IApplicationStatusProvider> ApplicationStatusProviders { get; } = new();
+        public IEnumerable<IDocumentRetreiver> DocumentRetreivers => _documentRetreivers.OrderBy(r => r.CallOrder).Select(r => r.Retreiver);
+
+        public IServiceProvider Load(Assembly assembly)
+        {
+            var name = assembly.GetName().Name!;
+            var services = new ServiceCollection();
+            services.AddSingleton(appSettings);
+            services.AddSingleton(new PluginContext(name, Path.GetDirectoryName(assembly.Location)!,
+                Path.Combine(appSettings.GetSnapshot().DataDir(), "Plugins", name)));
+
+            var configurators = assembly.GetTypes().Where(t => typeof(IServiceConfigurator).IsAssignableFrom(t) && !t.IsAbstract);
+            var contextProvider = services.BuildServiceProvider();
+            foreach (var type in configurators.ToArray())
+                ((IServiceConfigurator)ActivatorUtilities.CreateInstance(contextProvider, type)).ConfigureServices(services);
+
+            var provider = services.BuildServiceProvider();
+            foreach (var type in assembly.GetTypes().Where(t => t.GetCustomAttribute<PluginAttribute>() != null))
+                Try(type, () => Plugins.Add(CreatePlugin(provider, type)));
+
+            foreach (var descriptor in services.Where(d => d.ServiceType == typeof(IDocumentRetreiver)))
+                Try(descriptor.ImplementationType ?? descriptor.ImplementationInstance?.GetType(), () =>
+                {
+                    var retreiver = (IDocumentRetreiver)Create(provider, descriptor);
+                    _documentRetreivers.Add((retreiver.GetType().GetCustomAttribute<DocumentRetreiverAttribute>()?.CallOrder ?? 0, retreiver));
+                });
+            foreach (var descriptor in services.Where(d => d.ServiceType == typeof(IApplicationStatusProvider)))
+                Try(descriptor.ImplementationType, () => ApplicationStatusProviders.Add((IApplicationStatusProvider)Create(provider, descriptor)));
+            return provider;
+        }
+
+        // The first document that a retriever finds, in their call order, with the retriever that found it.
+        public (DocumentInfo Document, IDocumentRetreiver Retreiver)? GetDocument(ApplicationInfo application)
+        {
+            foreach (var retreiver in DocumentRetreivers)
+            {
+                DocumentInfo? document = null;
+                Try(retreiver.GetType(), () => document = retreiver.GetDocument(application));
+                if (document != null)
+                    return (document, retreiver);
+            }
+            return null;
+        }
+
+        public ApplicationStatus? GetApplicationStatus(ActiveProcess process, nint windowHandle)
+        {
+            foreach (var provider in ApplicationStatusProviders)
+            {
+                ApplicationStatus? status = null;
+                Try(provider.GetType(), () => status = provider.GetApplicationStatus(process, windowHandle));
+                if (status != null)
+                    return status;
+            }
+            return null;
+        }
+
+        private static object Create(IServiceProvider provider, ServiceDescriptor descriptor) =>
+            descriptor.ImplementationInstance
+            ?? descriptor.ImplementationFactory?.Invoke(provider)
+            ?? ActivatorUtilities.CreateInstance(provider, descriptor.ImplementationType!);
+
+        private static object CreatePlugin(IServiceProvider provider, Type type)
+        {
+            var constructor = type.GetConstructors().OrderByDescending(c => c.GetParameters().Length).First();
+            return constructor.Invoke(constructor.GetParameters().Select(p => Resolve(provider, p.ParameterType)).ToArray());
+        }
+
+        private static object Resolve(IServiceProvider provider, Type type) =>
+            type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Func<>)
+                ? typeof(PluginLoader).GetMethod(nameof(Factory), BindingFlags.NonPublic | BindingFlags.Static)!
+                    .MakeGenericMethod(type.GetGenericArguments()).Invoke(null, [provider])!
+                : ActivatorUtilities.GetServiceOrCreateInstance(provider, type);
+
+        private static Func<T> Factory<T>(IServiceProvider provider) => () => (T)Resolve(provider, typeof(T));
+
+        private static void Try(Type? type, Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception ex)
+            {
+                ApplicationLog.WriteError($"{type?.FullName}: {(ex as TargetInvocationException)?.InnerException ?? ex}");
+            }
+        }
+    }
+}
