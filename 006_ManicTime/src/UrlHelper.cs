@@ -1,12 +1,12 @@
 using System;
-using Oblatix.ManicTime.Common.Win32;
+using ManicTime.Client.Tracker.Win;
 using System.Text;
 using UIAComWrapper;
 internal static class UrlHelper
 {
     public static bool IsBraveProcess(string? name)
     {
-        return string.Equals(name, "Unknown", StringComparison.OrdinalIgnoreCase);
+        return string.Equals(name, "brave", StringComparison.OrdinalIgnoreCase);
     }
 
     public static Uri? ParseUrl(string? url)

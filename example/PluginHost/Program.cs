@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text.Json;
 using AutoCAD;
@@ -11,8 +12,9 @@ using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using ManicTime.Client.Tracker.Win;
+using UIAComWrapper;
 
-string[] pluginAssemblies = ["Plugins.AutoCAD", "Plugins.BluebeamRevu"];
+string[] pluginAssemblies = ["Plugins.AutoCAD", "Plugins.BluebeamRevu", "Plugins.Brave"];
 
 var sessionPath = Path.GetFullPath(args.Length > 0 ? args[0] : Path.Combine(AppContext.BaseDirectory, "session", "session.json"));
 var sessionDir = Path.GetDirectoryName(sessionPath)!;
@@ -57,6 +59,8 @@ foreach (var name in pluginAssemblies)
 foreach (var window in session.Windows)
 {
     WindowsFunctions.SetWindowText((nint)window.Handle, window.Title);
+    if (window.UiAutomation != null)
+        AutomationElement.Register((nint)window.Handle, window.UiAutomation.ToElement());
     Console.WriteLine($"window {window.Handle} {window.ProcessName} {window.MajorVersion}: \"{window.Title}\"");
     var found = loader.GetDocument(new ApplicationInfo
     {
@@ -82,4 +86,10 @@ record Session(
 
 record ApplicationObject(string ProgId, string ActiveDocument);
 
-record Window(long Handle, string ProcessName, int ProcessId, int MajorVersion, string Title);
+record Window(long Handle, string ProcessName, int ProcessId, int MajorVersion, string Title, Node? UiAutomation);
+
+record Node(string Type, string? Name, string? Value, string? DefaultAction, Node[]? Children)
+{
+    public AutomationElement ToElement() => new(ControlType.Parse(Type), Name ?? "", Value, true, "", DefaultAction ?? "",
+        (Children ?? []).Select(child => child.ToElement()).ToArray());
+}

@@ -28,6 +28,7 @@ namespace Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager
             var name = assembly.GetName().Name!;
             var services = new ServiceCollection();
             services.AddSingleton(appSettings);
+            services.AddLogging();
             services.AddSingleton(new PluginContext(name, Path.GetDirectoryName(assembly.Location)!,
                 Path.Combine(appSettings.GetSnapshot().DataDir(), "Plugins", name)));
 
@@ -103,7 +104,7 @@ namespace Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager
             }
             catch (Exception ex)
             {
-                ApplicationLog.WriteError($"{type?.FullName}: {(ex as TargetInvocationException)?.InnerException ?? ex}");
+                ApplicationLog.WriteError($"{type?.FullName}: {ex.GetBaseException().Message}");
             }
         }
     }
