@@ -78,7 +78,7 @@ public class CustomTitlePlugin : IDisposable
 			{
 				__EnsureDirectoryExists(defaultRulesFilePath);
 				File.WriteAllText(defaultRulesFilePath, Resource.DefaultMessage);
-				ApplicationLog.WriteInfo(ResourceStrings.Lookup(9651), defaultRulesFilePath);
+				ApplicationLog.WriteInfo(StringResources.GetString(9651), defaultRulesFilePath);
 			}
 		}
 		catch (Exception ex)

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using System.IO;
 using Finkit.ManicTime.Shared;
+using Finkit.ManicTime.Shared.Logging;
 
 namespace Plugins.CustomTitle
 {
@@ -65,6 +66,32 @@ namespace Plugins.CustomTitle
             RefreshCache(currentIdentified);
             var result = GetNewerDocument(searchString, currentIdentified);
             return result.IsNull() is false ? result : GetNewerDocument(searchString);
+        }
+
+        // The full path of the newest recent file named by the title: from the jump list that served the process
+        // before, else from all of them. A path last used longer ago than the soft cache time may be an older file
+        // of the same name, so it isn't final; no path is final, for the caller to try again.
+        public (string? Path, bool IsFinal) GetRecentFilePathDocument(string title, int processId)
+        {
+            try
+            {
+                var appCache = GetAppCache(processId);
+                var (trackingName, documentPath, lastModified) = appCache is null
+                    ? GetNewerDocument(title)
+                    : GetNewerDocument(appCache, title);
+                if (documentPath is null)
+                {
+                    return (null, true);
+                }
+
+                _documentsCache.Set(processId, trackingName!);
+                return (documentPath, lastModified > DateTimeOffset.Now.Subtract(_softCacheTime));
+            }
+            catch (Exception ex)
+            {
+                ApplicationLog.WriteError(ex);
+                return (null, true);
+            }
         }
 
         private AutomaticDestinationWithTimestamp? GetAppCache(int processId)

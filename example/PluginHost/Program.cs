@@ -14,7 +14,7 @@ using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using ManicTime.Client.Tracker.Win;
 using UIAComWrapper;
 
-string[] pluginAssemblies = ["Plugins.AutoCAD", "Plugins.BluebeamRevu", "Plugins.Brave"];
+string[] pluginAssemblies = ["Plugins.AutoCAD", "Plugins.BluebeamRevu", "Plugins.Brave", "Plugins.CustomTitle"];
 
 var sessionPath = Path.GetFullPath(args.Length > 0 ? args[0] : Path.Combine(AppContext.BaseDirectory, "session", "session.json"));
 var sessionDir = Path.GetDirectoryName(sessionPath)!;
@@ -23,11 +23,13 @@ var session = JsonSerializer.Deserialize<Session>(File.ReadAllText(sessionPath),
 // The data dir holds what the host and Windows would keep in the user's folders.
 var dataDir = Path.Combine(sessionDir, session.DataDir);
 Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(dataDir, "local"));
+Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(dataDir, "roaming"));
 foreach (var (target, source) in session.Files)
 {
     var targetPath = Path.Combine(dataDir, target);
     Directory.CreateDirectory(Path.GetDirectoryName(targetPath)!);
     File.Copy(Path.Combine(sessionDir, source), targetPath, true);
+    File.SetLastWriteTime(targetPath, DateTime.Now);
 }
 
 var appSettings = new GlobalAppSettings(dataDir);

@@ -1,5 +1,7 @@
 // Stand-in of the host's application settings: they hold the values they were given.
+using System;
 using System.Collections.Generic;
+using Finkit.ManicTime.Shared.Logging;
 
 namespace Finkit.ManicTime.Shared.AppSettings
 {
@@ -12,11 +14,43 @@ namespace Finkit.ManicTime.Shared.AppSettings
     public class GlobalAppSettings(string dataDir)
     {
         private readonly Dictionary<string, object> _values = new();
+        private readonly List<Action<IGlobalAppSettingsSnapshot>> _subscribers = new();
 
         public void Set(string key, object value)
         {
             lock (_values)
                 _values[key] = value;
+            Action<IGlobalAppSettingsSnapshot>[] subscribers;
+            lock (_subscribers)
+                subscribers = _subscribers.ToArray();
+            foreach (var subscriber in subscribers)
+            {
+                try
+                {
+                    subscriber(GetSnapshot());
+                }
+                catch (Exception ex)
+                {
+                    ApplicationLog.WriteError(ex);
+                }
+            }
+        }
+
+        // Calls the handler with each changed snapshot, logging what it throws, until the subscription is disposed.
+        public IDisposable SafeSubscribe(Action<IGlobalAppSettingsSnapshot> handler)
+        {
+            lock (_subscribers)
+                _subscribers.Add(handler);
+            return new Subscription(() =>
+            {
+                lock (_subscribers)
+                    _subscribers.Remove(handler);
+            });
+        }
+
+        private class Subscription(Action dispose) : IDisposable
+        {
+            public void Dispose() => dispose();
         }
 
         public IGlobalAppSettingsSnapshot GetSnapshot()

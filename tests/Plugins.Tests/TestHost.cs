@@ -13,12 +13,15 @@ public class TestHost
     public string DataDir { get; } = Directory.CreateTempSubdirectory("plugins-tests").FullName;
     public GlobalAppSettings AppSettings { get; }
     public PluginLoader Loader { get; }
+    public IServiceProvider Services { get; }
 
-    public TestHost(Assembly assembly)
+    // prepare lays files in the data dir before the part is loaded.
+    public TestHost(Assembly assembly, Action<string>? prepare = null)
     {
+        prepare?.Invoke(DataDir);
         AppSettings = new GlobalAppSettings(DataDir);
         Loader = new PluginLoader(AppSettings);
-        Loader.Load(assembly);
+        Services = Loader.Load(assembly);
     }
 
     public DocumentInfo? GetDocument(string processName, string title, int majorVersion = 1, nint handle = 1, int processId = 1) =>
