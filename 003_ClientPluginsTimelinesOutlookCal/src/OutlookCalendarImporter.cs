@@ -47,7 +47,7 @@ public static class OutlookCalendarImporter
                 app = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
             }
 
-            object session = InvokeMethod(app, ResourceStrings.GetString(22356), BindingFlags.GetProperty);
+            object session = InvokeMethod(app, StringResources.GetString(22356), BindingFlags.GetProperty);
 
             List<Activity> list = new();
 
@@ -75,7 +75,7 @@ public static class OutlookCalendarImporter
                 //Do not add Outlook calendar groups if COMException is thrown
             }
 
-            string filter = $"[Start] <= \"{to.ToString(ResourceStrings.GetString(21750))}\" AND [End] >= \"{from.ToString(ResourceStrings.GetString(21750))}\"";
+            string filter = $"[Start] <= \"{to.ToString(StringResources.GetString(21750))}\" AND [End] >= \"{from.ToString(StringResources.GetString(21750))}\"";
 
             foreach (OutlookCalendar outlookCalendar in outlookCalendars)
             {
@@ -94,11 +94,11 @@ public static class OutlookCalendarImporter
                 groups.SetDefaultGroup(group);
 
                 InvokeMethod(app1, "Setting", BindingFlags.InvokeMethod, "AutoResolveResources", false);
-                InvokeMethod(app1, ResourceStrings.GetString(21669), BindingFlags.SetProperty, true);
+                InvokeMethod(app1, StringResources.GetString(21669), BindingFlags.SetProperty, true);
 
                 object restrictedOutlookItems = InvokeMethod(app1, "Restrict", BindingFlags.InvokeMethod, filter);
 
-                object eventItem = InvokeMethod(restrictedOutlookItems, ResourceStrings.GetString(21683), BindingFlags.InvokeMethod, null);
+                object eventItem = InvokeMethod(restrictedOutlookItems, StringResources.GetString(21683), BindingFlags.InvokeMethod, null);
 
                 Dictionary<string, Group> categoryGroups = new();
 
@@ -119,7 +119,7 @@ public static class OutlookCalendarImporter
 
                     string subject = InvokeMethod(eventItem, "Subject", BindingFlags.GetProperty).ToString();
                     string location = InvokeMethod(eventItem, "Location", BindingFlags.GetProperty).ToString();
-                    string nameDetail = InvokeMethod(eventItem, ResourceStrings.GetString(21603), BindingFlags.GetProperty).ToString();
+                    string nameDetail = InvokeMethod(eventItem, StringResources.GetString(21603), BindingFlags.GetProperty).ToString();
                     string body = InvokeMethod(eventItem, "Body", BindingFlags.GetProperty).ToString();
                     string id = InvokeMethod(eventItem, "EntryID", BindingFlags.GetProperty).ToString();
 
@@ -205,7 +205,7 @@ public static class OutlookCalendarImporter
         object app = Activator.CreateInstance(type);
         try
         {
-            object ns = InvokeMethod(app, ResourceStrings.GetString(21088), BindingFlags.GetProperty);
+            object ns = InvokeMethod(app, StringResources.GetString(21088), BindingFlags.GetProperty);
             object root = InvokeMethod(ns, "DefaultStore", BindingFlags.GetProperty);
             List<OutlookCalendarFolder> result = new();
             AddCalendarFolders(result, "", root, 0);
@@ -224,7 +224,7 @@ public static class OutlookCalendarImporter
 
     private static void AddCalendarFolders(List<OutlookCalendarFolder> list, string name, object folder, int depth)
     {
-        object subFolder = InvokeMethod(folder, ResourceStrings.GetString(21008), BindingFlags.InvokeMethod);
+        object subFolder = InvokeMethod(folder, StringResources.GetString(21008), BindingFlags.InvokeMethod);
         while (subFolder != null)
         {
 

@@ -1,3 +1,4 @@
+using ClientPlugins.Timelines.OutlookCalendar.Wizard;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace ClientPlugins.Timelines.OutlookCalendar
@@ -8,6 +9,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         {
             services.AddSingleton<OutlookCalendarDayViewLoader>();
             services.AddSingleton<OutlookCalendarActivityFetcher>();
+            services.AddTransient<AddOutlookCalendarSourceTimelineViewModel>();
         }
     }
 }

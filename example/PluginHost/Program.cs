@@ -1,20 +1,28 @@
 // The example plays the host's part: it loads the parts through the host stand-in's plug-in loading and runs
-// what a session file lists (settings, a data dir, windows, running application objects).
+// what a session file lists (settings, a data dir, windows, running application objects, calendar timelines).
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.Json;
+using System.Threading.Tasks;
 using AutoCAD;
+using Finkit.ManicTime.Client.Views.DayView;
+using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Common.Win32.COM;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.DayStartShifting;
+using Finkit.ManicTime.Shared.ManicTimeGrammar;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using ManicTime.Client.Tracker.Win;
 using UIAComWrapper;
 
-string[] pluginAssemblies = ["Plugins.AutoCAD", "Plugins.BluebeamRevu", "Plugins.Brave", "Plugins.CustomTitle"];
+string[] pluginAssemblies = ["Plugins.AutoCAD", "Plugins.BluebeamRevu", "Plugins.Brave", "Plugins.CustomTitle",
+    "ClientPlugins.Timelines.OutlookCalendar"];
 
 var sessionPath = Path.GetFullPath(args.Length > 0 ? args[0] : Path.Combine(AppContext.BaseDirectory, "session", "session.json"));
 var sessionDir = Path.GetDirectoryName(sessionPath)!;
@@ -79,12 +87,56 @@ foreach (var window in session.Windows)
     Console.WriteLine($"  status: {status?.ToString() ?? "none"}");
 }
 
+// Each calendar timeline: the activities that its day view loader and its activity fetcher give for its date.
+foreach (var entry in session.Timelines)
+{
+    Console.WriteLine($"timeline {entry.Type} on {entry.Date:yyyy-MM-dd}");
+    try
+    {
+        var timeline = loader.TimelineTypes.Create(entry.Type, entry.Type);
+        foreach (var (key, value) in entry.Properties)
+            timeline.Properties[key] = value;
+        var date = entry.Date.DayNumber;
+        var dayStartShift = appSettings.GetSnapshot().GetDayStartShift();
+
+        var completed = new TaskCompletionSource<(Dictionary<Timeline, DayViewLoadResult> Results, Exception Error)>();
+        loader.SourceTypes.DayViewLoaders[entry.Type].BeginLoad(new() { [timeline] = null! },
+            date.AsStartDateTime(dayStartShift), date.AsEndDateTime(dayStartShift), (results, error) => completed.TrySetResult((results, error)));
+        var loaded = completed.Task.WaitAsync(TimeSpan.FromMinutes(1)).Result;
+        PrintActivities("day view", () => loaded.Error == null ? loaded.Results[timeline].Activities : throw loaded.Error);
+        PrintActivities("fetcher", () => loader.SourceTypes.ActivityFetchers[entry.Type]
+            .Enumerate(timeline, date, date, "", DefaultNodeBehavior.Include).ToArray());
+    }
+    catch (Exception ex)
+    {
+        Console.WriteLine($"  failed: {ex.GetBaseException().GetType().Name}: {ex.GetBaseException().Message}");
+    }
+}
+
+static void PrintActivities(string source, Func<Activity[]> getActivities)
+{
+    try
+    {
+        var activities = getActivities();
+        Console.WriteLine($"  {source}: {activities.Length} activities");
+        foreach (var activity in activities)
+            Console.WriteLine($"    {activity.StartTime:HH:mm}-{activity.EndTime:HH:mm} {activity.DisplayName.ReplaceLineEndings(" | ")} [{activity.Group?.DisplayName}]");
+    }
+    catch (Exception ex)
+    {
+        Console.WriteLine($"  {source} failed: {ex.GetBaseException().GetType().Name}: {ex.GetBaseException().Message}");
+    }
+}
+
 record Session(
     string DataDir,
     Dictionary<string, JsonElement> Settings,
     Dictionary<string, string> Files,
     ApplicationObject[] ApplicationObjects,
-    Window[] Windows);
+    Window[] Windows,
+    TimelineEntry[] Timelines);
+
+record TimelineEntry(string Type, DateOnly Date, Dictionary<string, JsonElement> Properties);
 
 record ApplicationObject(string ProgId, string ActiveDocument);
 

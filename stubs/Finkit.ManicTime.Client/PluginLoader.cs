@@ -1,11 +1,14 @@
 // Stand-in of the host's plug-in loading: per plug-in assembly a context and a service collection with the
-// host's services, the assembly's configurators run on it, its [Plugin] classes created, and each registered
+// host's services (settings, logging, translator, the timeline and source type registries), the assembly's configurators run on it, its [Plugin] classes created, and each registered
 // document retriever and status provider created on its own, a failure logged and skipped.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Logging;
 using ManicTime;
@@ -19,6 +22,8 @@ namespace Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager
     {
         private readonly List<(int CallOrder, IDocumentRetreiver Retreiver)> _documentRetreivers = new();
 
+        public TimelineTypeRegistry TimelineTypes { get; } = new();
+        public SourceTypeRegistry SourceTypes { get; } = new();
         public List<object> Plugins { get; } = new();
         public List<IApplicationStatusProvider> ApplicationStatusProviders { get; } = new();
         public IEnumerable<IDocumentRetreiver> DocumentRetreivers => _documentRetreivers.OrderBy(r => r.CallOrder).Select(r => r.Retreiver);
@@ -29,16 +34,22 @@ namespace Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager
             var services = new ServiceCollection();
             services.AddSingleton(appSettings);
             services.AddLogging();
+            services.AddSingleton<ITranslator, Translator>();
+            services.AddSingleton<ITimelineTypeRegistry>(TimelineTypes);
+            services.AddSingleton<ITimelineFactory>(TimelineTypes);
+            services.AddSingleton<ITimelineEntityFactory>(TimelineTypes);
+            services.AddSingleton<ISourceTypeRegistry>(SourceTypes);
             services.AddSingleton(new PluginContext(name, Path.GetDirectoryName(assembly.Location)!,
                 Path.Combine(appSettings.GetSnapshot().DataDir(), "Plugins", name)));
 
-            var configurators = assembly.GetTypes().Where(t => typeof(IServiceConfigurator).IsAssignableFrom(t) && !t.IsAbstract);
+            var types = LoadableTypes(assembly);
+            var configurators = types.Where(t => typeof(IServiceConfigurator).IsAssignableFrom(t) && !t.IsAbstract);
             var contextProvider = services.BuildServiceProvider();
             foreach (var type in configurators.ToArray())
                 ((IServiceConfigurator)ActivatorUtilities.CreateInstance(contextProvider, type)).ConfigureServices(services);
 
             var provider = services.BuildServiceProvider();
-            foreach (var type in assembly.GetTypes().Where(t => t.GetCustomAttribute<PluginAttribute>() != null))
+            foreach (var type in types.Where(t => t.GetCustomAttribute<PluginAttribute>() != null))
                 Try(type, () => Plugins.Add(CreatePlugin(provider, type)));
 
             foreach (var descriptor in services.Where(d => d.ServiceType == typeof(IDocumentRetreiver)))
@@ -75,6 +86,19 @@ namespace Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager
                     return status;
             }
             return null;
+        }
+
+        // Types whose base can't be loaded here (WPF views) are left out.
+        private static Type[] LoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                return ex.Types.Where(t => t != null).ToArray()!;
+            }
         }
 
         private static object Create(IServiceProvider provider, ServiceDescriptor descriptor) =>

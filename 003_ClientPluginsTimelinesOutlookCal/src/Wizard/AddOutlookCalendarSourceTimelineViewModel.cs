@@ -15,6 +15,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
+using AppSettings = Finkit.ManicTime.Shared.AppSettings;
 
 namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 {
@@ -225,10 +226,10 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                     OutlookCalendarImporter.GetEvents(
                         calendars,
                         UseCategories,
-                        getGroup: () => timelineEntityFactory.Create<Group>(timeline),
-                        getActivity: () => timelineEntityFactory.Create<Activity>(timeline),
-                        startDate: Clock.Now().Date,
-                        endDate: Clock.Now().AddDays(0).Date,
+                        getNewGroup: () => timelineEntityFactory.Create<Group>(timeline),
+                        getNewActivity: () => timelineEntityFactory.Create<Activity>(timeline),
+                        from: Clock.Now().Date,
+                        to: Clock.Now().AddDays(0).Date,
                         dayStartShift: (TimeSpan)globalAppSettings.GetSnapshot().GetDayStartShift());
 
                     if (State.EditedTimeline == null)
