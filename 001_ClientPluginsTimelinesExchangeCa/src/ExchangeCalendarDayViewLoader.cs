@@ -13,13 +13,9 @@ using Finkit.ManicTime.Client;
 using Finkit.ManicTime.Client.Plugins;
 using Microsoft.Extensions.DependencyInjection;
 using Finkit.ManicTime.Shared.Helpers;
-using ManicTime.Calendar;
-using ManicTime.Ical;
 using ManicTime.Office365Calendar;
 using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Shared.AppSettings;
-using Finkit.ManicTime.Shared.DateTimeAndDuration;
-using Finkit.ManicTime.Shared.JsonStorage;
 using Finkit.ManicTime.Shared.Time;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar

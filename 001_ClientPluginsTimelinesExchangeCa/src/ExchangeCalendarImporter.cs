@@ -19,13 +19,13 @@ namespace ClientPlugins.Timelines.ExchangeCalendar {
             if (timeline.Properties.TryGetValue(StringResources.GetString(36382), out var password) &&
                 timeline.Properties.TryGetValue(StringResources.GetString(36055), out var emailAddress)) {
 
-                var legacyItems = ExchangeCalendarService.GetCalendarItems((string)emailAddress, decryptPassword((string)password), from.AddDays(ConstantPool.GetDouble(0)), to.AddDays(ConstantPool.GetDouble(1)));
+                var legacyItems = ExchangeCalendarService.GetCalendarItems((string)emailAddress, decryptPassword((string)password), from.AddDays(EmbeddedDataReader.GetDouble(0)), to.AddDays(EmbeddedDataReader.GetDouble(1)));
 
                 return GetLegacyActivities(getNewActivity, getNewGroup, legacyItems.ToArray(), from, to, dayStartShift);
             }
 
             if (timeline.AccessToken != null) {
-                var calendarItems = office365CalenderService.GetSelectedCalendarsWithItems(from.AddDays(ConstantPool.GetDouble(0)), to.AddDays(ConstantPool.GetDouble(1)), timeline).ToArrayAsync().Result;
+                var calendarItems = office365CalenderService.GetSelectedCalendarsWithItems(from.AddDays(EmbeddedDataReader.GetDouble(0)), to.AddDays(EmbeddedDataReader.GetDouble(1)), timeline).ToArrayAsync().Result;
                 var office365TimeZone = office365CalenderService.GetTimezoneSetting(timeline).Result;
 
                 return GetOffice365Activities(getNewActivity, getNewGroup, calendarItems, from, to, dayStartShift, office365TimeZone, timeline.SelectedCalendars.IsNullOrEmpty());
@@ -87,9 +87,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar {
             newGroup.DisplayName = StringResources.GetString(35629);
             newGroup.DisplayKey = newGroup.DisplayName;
             newGroup.Color = ColorHelper.RgbValuesToColor(
-                (byte)ConstantPool.GetInt(4),
-                (byte)ConstantPool.GetInt(5),
-                (byte)ConstantPool.GetInt(6));
+                (byte)EmbeddedDataReader.GetInt(4),
+                (byte)EmbeddedDataReader.GetInt(5),
+                (byte)EmbeddedDataReader.GetInt(6));
             newGroup.SourceId = StringResources.GetString(35629);
             return newGroup;
         }
@@ -98,9 +98,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar {
             newGroup.DisplayName = name;
             newGroup.DisplayKey = newGroup.DisplayName;
             newGroup.Color = color != null ? ColorHelper.ToRgb(color) : ColorHelper.RgbValuesToColor(
-                (byte)ConstantPool.GetInt(4),
-                (byte)ConstantPool.GetInt(5),
-                (byte)ConstantPool.GetInt(6));
+                (byte)EmbeddedDataReader.GetInt(4),
+                (byte)EmbeddedDataReader.GetInt(5),
+                (byte)EmbeddedDataReader.GetInt(6));
             newGroup.SourceId = name;
             return newGroup;
         }
@@ -111,7 +111,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar {
             var calendarGroup = getNewGroup();
             calendarGroup.DisplayName = StringResources.GetString(35674);
             calendarGroup.DisplayKey = calendarGroup.DisplayName;
-            calendarGroup.Color = ColorHelper.RgbValuesToColor((byte)ConstantPool.GetInt(4), (byte)ConstantPool.GetInt(5), (byte)ConstantPool.GetInt(6));
+            calendarGroup.Color = ColorHelper.RgbValuesToColor((byte)EmbeddedDataReader.GetInt(4), (byte)EmbeddedDataReader.GetInt(5), (byte)EmbeddedDataReader.GetInt(6));
             calendarGroup.SourceId = StringResources.GetString(35674);
 
             foreach (var item in items) {

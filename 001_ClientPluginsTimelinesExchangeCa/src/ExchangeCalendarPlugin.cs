@@ -39,7 +39,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar {
             sourceTypeRegistry.RegisterSourceType(new SourceType(
                         ExchangeCalendarLoaderPluginConstants.SourceTypeName,
                         () => translator.GetTranslation("ManicTime.Plugin.ExchangeCalendar.Source.Name"),
-                        ConstantPool.GetInt(7))
+                        EmbeddedDataReader.GetInt(7))
                 .WithHelpTopic(WebTopics.HelpAddExchangeTimeline)
                 .WithIcon32Path("pack://application:,,,/ClientPlugins.Timelines.ExchangeCalendar;component/Assets/Images/Icons.32.png")
                 .WithGetDescription(() => translator.GetTranslation("ManicTime.Plugin.ExchangeCalendar.Source.Description")));

@@ -1,4 +1,3 @@
-using Finkit.ManicTime.Shared.Extensions;
 using Microsoft.Extensions.DependencyInjection;
 using ClientPlugins.Timelines.ExchangeCalendar.Wizard;
 using ManicTime;

@@ -8,6 +8,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 {
     public class ExchangeCalendarTimeline : Timeline
     {
+        public const string DeltaTokenKey = "DeltaToken";
+        public const string DeltaTokenLinkKey = "DeltaTokenLink";
+
         public int Color
         {
             get => GetPropertyValueOrDefault<int>("Color");

@@ -1,8 +1,9 @@
 using System.Runtime.CompilerServices;
-using Oblatix.ManicTime.Client.Main.Logic;
-using Oblatix.ManicTime.Client.Timelines.Messaging;
-using Oblatix.ManicTime.Plugins.Timelines;
-using Oblatix.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Client.Main.Logic;
+using Finkit.ManicTime.Client.Timelines.Messaging;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Shared.AppSettings;
 using ManicTime.Office365Calendar;
 using ManicTime.Office365Calendar.Models;
 
@@ -119,6 +120,24 @@ public class Office365CalendarService
 
         return await dataAccessApi.GetCalendarTimeZoneSetting(globCredentials.AccessToken!).ConfigureAwait(false);
     }
+
+    /// <summary>
+    ///     Lists the events of the user's calendar (or the signed-in user's, when there is no user id) between from
+    ///     and to. For each role whose root prefix is set (organizer: AppExchangeCalendarRootActivity, invited:
+    ///     AppExchangeCalendarRootInvited, unless "nodata"), only the events whose subject starts with it.
+    /// </summary>
+    public Office365CalendarEvent[] ListEventsForDate(GlobalAppSettings appSettings, string? userId, string? authorizeUrl,
+        string? accessToken, DateTime from, DateTime to, bool forceRefresh)
+    {
+        return dataAccessApi.GetCalendarItemsForUser(accessToken!, userId, from, to)
+            .ToBlockingEnumerable()
+            .Select(item => new Office365CalendarEvent(item))
+            .Where(ev => HasRootPrefix(ev.IsOrganizer ? appSettings.AppExchangeCalendarRootActivity : appSettings.AppExchangeCalendarRootInvited, ev.Subject))
+            .ToArray();
+    }
+
+    private static bool HasRootPrefix(string root, string subject) =>
+        root == "nodata" || subject.StartsWith(root, StringComparison.Ordinal);
 
     private async Task Authenticate(ExchangeCalendarTimeline? timeline,
         CancellationToken cancellationToken = default)

@@ -10,6 +10,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         internal string Email { get; private set; }
         internal byte[] SerializedTokenCache { get; private set; }
         internal string SerializedTokenCacheFormat { get; private set; }
+        internal string UserId { get; private set; }
+        internal string AuthorizeUrl { get; private set; }
 
         public Office365Credentials(DateTimeOffset validUntilUtc, string accessToken, string email, byte[] serializedTokenCache)
         {
@@ -28,6 +30,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             ValidUntilUtc = authResult.ExpiresOn.ToUniversalTime();
             AccessToken = authResult.AccessToken;
             Email = authResult.Account.Username;
+            UserId = authResult.UniqueId;
+            AuthorizeUrl = authResult.Account.Environment;
             SerializedTokenCacheFormat = serializedTokenCacheFormat;
             SerializedTokenCache = serializedTokenCache;
         }

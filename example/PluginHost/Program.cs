@@ -6,8 +6,10 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using AutoCAD;
+using ClientPlugins.Timelines.ExchangeCalendar;
 using Finkit.ManicTime.Client.Views.DayView;
 using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Common.Win32.COM;
@@ -19,10 +21,12 @@ using Finkit.ManicTime.Shared.ManicTimeGrammar;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using ManicTime.Client.Tracker.Win;
+using ManicTime.Office365Calendar;
+using Microsoft.Extensions.DependencyInjection;
 using UIAComWrapper;
 
 string[] pluginAssemblies = ["Plugins.AutoCAD", "Plugins.BluebeamRevu", "Plugins.Brave", "Plugins.CustomTitle",
-    "ClientPlugins.Timelines.OutlookCalendar"];
+    "ClientPlugins.Timelines.ExchangeCalendar", "ClientPlugins.Timelines.OutlookCalendar"];
 
 var sessionPath = Path.GetFullPath(args.Length > 0 ? args[0] : Path.Combine(AppContext.BaseDirectory, "session", "session.json"));
 var sessionDir = Path.GetDirectoryName(sessionPath)!;
@@ -53,12 +57,17 @@ foreach (var (key, value) in session.Settings)
 foreach (var application in session.ApplicationObjects)
     MarshalEx.Register(application.ProgId, new AcadApplication(application.ActiveDocument));
 
+// The calendar web APIs' stand-in serves the session's calendar data.
+using var calendarServer = new CalendarServer.CalendarServer(session.CalendarData);
+appSettings.Set(DataAccessApi.ApiRootSettingKey, calendarServer.GraphRoot);
+
 var loader = new PluginLoader(appSettings);
+var pluginServices = new Dictionary<string, IServiceProvider>();
 foreach (var name in pluginAssemblies)
 {
     try
     {
-        loader.Load(Assembly.Load(name));
+        pluginServices[name] = loader.Load(Assembly.Load(name));
     }
     catch (Exception ex)
     {
@@ -96,15 +105,19 @@ foreach (var entry in session.Timelines)
         var timeline = loader.TimelineTypes.Create(entry.Type, entry.Type);
         foreach (var (key, value) in entry.Properties)
             timeline.Properties[key] = value;
+        // The token that a sign-in saved in the timeline, restored as the wizard restores it.
+        if (timeline is ExchangeCalendarTimeline exchangeTimeline)
+            pluginServices["ClientPlugins.Timelines.ExchangeCalendar"].GetRequiredService<Office365Credentials>()
+                .SetGlobalCredentialsFromTimelineOptions(exchangeTimeline);
         var date = entry.Date.DayNumber;
         var dayStartShift = appSettings.GetSnapshot().GetDayStartShift();
 
         var completed = new TaskCompletionSource<(Dictionary<Timeline, DayViewLoadResult> Results, Exception Error)>();
-        loader.SourceTypes.DayViewLoaders[entry.Type].BeginLoad(new() { [timeline] = null! },
+        Registered(loader.SourceTypes.DayViewLoaders, entry.Type, "day view loader").BeginLoad(new() { [timeline] = null! },
             date.AsStartDateTime(dayStartShift), date.AsEndDateTime(dayStartShift), (results, error) => completed.TrySetResult((results, error)));
         var loaded = completed.Task.WaitAsync(TimeSpan.FromMinutes(1)).Result;
         PrintActivities("day view", () => loaded.Error == null ? loaded.Results[timeline].Activities : throw loaded.Error);
-        PrintActivities("fetcher", () => loader.SourceTypes.ActivityFetchers[entry.Type]
+        PrintActivities("fetcher", () => Registered(loader.SourceTypes.ActivityFetchers, entry.Type, "activity fetcher")
             .Enumerate(timeline, date, date, "", DefaultNodeBehavior.Include).ToArray());
     }
     catch (Exception ex)
@@ -113,6 +126,9 @@ foreach (var entry in session.Timelines)
     }
 }
 
+static T Registered<T>(IDictionary<string, T> registry, string sourceType, string what) =>
+    registry.TryGetValue(sourceType, out var registered) ? registered : throw new InvalidOperationException($"no {what} is registered for {sourceType}");
+
 static void PrintActivities(string source, Func<Activity[]> getActivities)
 {
     try
@@ -120,7 +136,7 @@ static void PrintActivities(string source, Func<Activity[]> getActivities)
         var activities = getActivities();
         Console.WriteLine($"  {source}: {activities.Length} activities");
         foreach (var activity in activities)
-            Console.WriteLine($"    {activity.StartTime:HH:mm}-{activity.EndTime:HH:mm} {activity.DisplayName.ReplaceLineEndings(" | ")} [{activity.Group?.DisplayName}]");
+            Console.WriteLine($"    {activity.StartTime:HH:mm}-{activity.EndTime:HH:mm} {activity.DisplayName.ReplaceLineEndings(" | ")}{(string.IsNullOrEmpty(activity.Group?.DisplayName) ? "" : $" [{activity.Group.DisplayName}]")}");
     }
     catch (Exception ex)
     {
@@ -134,7 +150,8 @@ record Session(
     Dictionary<string, string> Files,
     ApplicationObject[] ApplicationObjects,
     Window[] Windows,
-    TimelineEntry[] Timelines);
+    TimelineEntry[] Timelines,
+    JsonNode CalendarData);
 
 record TimelineEntry(string Type, DateOnly Date, Dictionary<string, JsonElement> Properties);
 

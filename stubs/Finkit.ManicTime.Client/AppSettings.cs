@@ -53,6 +53,10 @@ namespace Finkit.ManicTime.Shared.AppSettings
             public void Dispose() => dispose();
         }
 
+        // The root activity prefixes of Exchange events that the user organizes or is invited to; "nodata" when unset.
+        public string AppExchangeCalendarRootActivity => GetSnapshot().Get<string>(nameof(AppExchangeCalendarRootActivity)) ?? "nodata";
+        public string AppExchangeCalendarRootInvited => GetSnapshot().Get<string>(nameof(AppExchangeCalendarRootInvited)) ?? "nodata";
+
         public IGlobalAppSettingsSnapshot GetSnapshot()
         {
             lock (_values)

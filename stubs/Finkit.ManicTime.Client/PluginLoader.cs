@@ -6,7 +6,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Finkit.ManicTime.Client.Timelines.Messaging;
 using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
@@ -24,6 +26,7 @@ namespace Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager
 
         public TimelineTypeRegistry TimelineTypes { get; } = new();
         public SourceTypeRegistry SourceTypes { get; } = new();
+        public TimelinesMessageClient TimelinesMessageClient { get; } = new();
         public List<object> Plugins { get; } = new();
         public List<IApplicationStatusProvider> ApplicationStatusProviders { get; } = new();
         public IEnumerable<IDocumentRetreiver> DocumentRetreivers => _documentRetreivers.OrderBy(r => r.CallOrder).Select(r => r.Retreiver);
@@ -39,6 +42,8 @@ namespace Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager
             services.AddSingleton<ITimelineFactory>(TimelineTypes);
             services.AddSingleton<ITimelineEntityFactory>(TimelineTypes);
             services.AddSingleton<ISourceTypeRegistry>(SourceTypes);
+            services.AddSingleton(TimelinesMessageClient);
+            services.AddSingleton<IPE, PE>();
             services.AddSingleton(new PluginContext(name, Path.GetDirectoryName(assembly.Location)!,
                 Path.Combine(appSettings.GetSnapshot().DataDir(), "Plugins", name)));
 

@@ -1,17 +1,13 @@
-using Finkit.ManicTime.Application.Extensions;
 using Finkit.ManicTime.Client.Main.Views;
 using Finkit.ManicTime.Client.Views;
 using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Common.Core;
 using Finkit.ManicTime.Common.Localization;
 using Finkit.ManicTime.Common.Plugins;
-using Finkit.ManicTime.Common.Ui;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.CustomColorPicker;
-using Finkit.ManicTime.Shared.Extensions;
 using Finkit.ManicTime.Shared.Helpers;
 using Finkit.ManicTime.Shared.Logging;
-using Finkit.ManicTime.Shared.Tools;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
