@@ -1,5 +1,3 @@
-using Finkit.ManicTime.Client.Shared.Timelines;
-using Finkit.ManicTime.Common.Time;
 using Finkit.ManicTime.Plugins.Timelines;
 using System;
 using System.Collections.Concurrent;
@@ -13,6 +11,13 @@ public class GoogleCalendarTimeline : Timeline
   {
     get => GetPropertyValueOrDefault<int>(nameof(GroupColor));
     set => Properties[nameof(GroupColor)] = value;
+  }
+
+  // The key under which the timeline's sign-in token is kept in the content dir's token store.
+  public string TimelineKey
+  {
+    get => GetPropertyValueOrDefault<string>(nameof(TimelineKey));
+    set => Properties[nameof(TimelineKey)] = value;
   }
 
   public string[] CalendarsToShow

@@ -10,6 +10,7 @@ using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using AutoCAD;
 using ClientPlugins.Timelines.ExchangeCalendar;
+using ClientPlugins.Timelines.GoogleCalendar;
 using Finkit.ManicTime.Client.Views.DayView;
 using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Common.Win32.COM;
@@ -20,13 +21,15 @@ using Finkit.ManicTime.Shared.DayStartShifting;
 using Finkit.ManicTime.Shared.ManicTimeGrammar;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using Google.Apis.Auth.OAuth2.Responses;
+using Google.Apis.Util.Store;
 using ManicTime.Client.Tracker.Win;
 using ManicTime.Office365Calendar;
 using Microsoft.Extensions.DependencyInjection;
 using UIAComWrapper;
 
 string[] pluginAssemblies = ["Plugins.AutoCAD", "Plugins.BluebeamRevu", "Plugins.Brave", "Plugins.CustomTitle",
-    "ClientPlugins.Timelines.ExchangeCalendar", "ClientPlugins.Timelines.OutlookCalendar"];
+    "ClientPlugins.Timelines.ExchangeCalendar", "ClientPlugins.Timelines.GoogleCalendar", "ClientPlugins.Timelines.OutlookCalendar"];
 
 var sessionPath = Path.GetFullPath(args.Length > 0 ? args[0] : Path.Combine(AppContext.BaseDirectory, "session", "session.json"));
 var sessionDir = Path.GetDirectoryName(sessionPath)!;
@@ -74,6 +77,8 @@ foreach (var name in pluginAssemblies)
         Console.WriteLine($"plug-in {name} failed: {ex.Message}");
     }
 }
+if (pluginServices.TryGetValue("ClientPlugins.Timelines.GoogleCalendar", out var googleServices))
+    googleServices.GetRequiredService<GoogleCalendarService>().ApiRoot = calendarServer.GoogleRoot;
 
 foreach (var window in session.Windows)
 {
@@ -109,6 +114,11 @@ foreach (var entry in session.Timelines)
         if (timeline is ExchangeCalendarTimeline exchangeTimeline)
             pluginServices["ClientPlugins.Timelines.ExchangeCalendar"].GetRequiredService<Office365Credentials>()
                 .SetGlobalCredentialsFromTimelineOptions(exchangeTimeline);
+        // The token that a Google sign-in saved in the content dir's store (issued now, an hour to live).
+        if (timeline is GoogleCalendarTimeline googleTimeline)
+            new FileDataStore(googleServices!.GetRequiredService<PluginContext>().ContentDir, true)
+                .StoreAsync(googleTimeline.TimelineKey, new TokenResponse { AccessToken = entry.SignInToken, ExpiresInSeconds = 3600, IssuedUtc = DateTime.UtcNow })
+                .Wait();
         var date = entry.Date.DayNumber;
         var dayStartShift = appSettings.GetSnapshot().GetDayStartShift();
 
@@ -153,7 +163,7 @@ record Session(
     TimelineEntry[] Timelines,
     JsonNode CalendarData);
 
-record TimelineEntry(string Type, DateOnly Date, Dictionary<string, JsonElement> Properties);
+record TimelineEntry(string Type, DateOnly Date, Dictionary<string, JsonElement> Properties, string? SignInToken);
 
 record ApplicationObject(string ProgId, string ActiveDocument);
 

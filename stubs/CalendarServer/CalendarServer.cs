@@ -1,4 +1,5 @@
-// Stand-in of the calendar web APIs that the calendar parts call (Microsoft Graph's calendar routes): one small
+// Stand-in of the calendar web APIs that the calendar parts call (Microsoft Graph's and Google Calendar's calendar
+// routes): one small
 // HTTP server on 127.0.0.1 that serves, from a JSON document, the events that fall in the asked range (two to a
 // page), and refuses a request without the expected bearer token. Event times are read as UTC.
 using System;
@@ -20,7 +21,8 @@ public sealed class CalendarServer : IDisposable
     private readonly HttpListener _listener = new();
     private readonly JsonNode _data;
 
-    // data: { "graph": { "accessToken", "timeZone", "calendars": [ { "id", "name", "hexColor", "isDefaultCalendar", "events": [ Graph events ] } ] } }
+    // data: { "graph": { "accessToken", "timeZone", "calendars": [ { "id", "name", "hexColor", "isDefaultCalendar", "events": [ Graph events ] } ] },
+    //         "google": { "accessToken", "calendars": [ { "id", "summary", "description", "backgroundColor", "events": [ Google events ] } ] } }
     public CalendarServer(JsonNode data)
     {
         _data = data;
@@ -37,6 +39,8 @@ public sealed class CalendarServer : IDisposable
     public string BaseAddress { get; }
 
     public string GraphRoot => BaseAddress + "graph/v1.0";
+
+    public string GoogleRoot => BaseAddress + "google/calendar/v3";
 
     public void Dispose() => _listener.Close();
 
@@ -66,7 +70,33 @@ public sealed class CalendarServer : IDisposable
     private (int Status, JsonNode Body) Route(HttpListenerRequest request)
     {
         var path = request.Url!.AbsolutePath;
-        return path.StartsWith("/graph/v1.0/") ? Graph(request, path["/graph/v1.0".Length..]) : Error(404, "NotFound");
+        if (path.StartsWith("/graph/v1.0/"))
+            return Graph(request, path["/graph/v1.0".Length..]);
+        return path.StartsWith("/google/calendar/v3/") ? Google(request, path["/google/calendar/v3".Length..]) : Error(404, "NotFound");
+    }
+
+    private (int, JsonNode) Google(HttpListenerRequest request, string path)
+    {
+        var google = _data["google"]!;
+        if (request.Headers["Authorization"] != "Bearer " + (string?)google["accessToken"])
+            return Error(401, "authError");
+
+        var calendars = google["calendars"]!.AsArray();
+        var (page, next) = Slice(calendars.Select(c => WithoutEvents(c!)).ToArray(), request.QueryString["pageToken"]);
+        if (path == "/users/me/calendarList")
+            return (200, new JsonObject { ["items"] = page, ["nextPageToken"] = next?.ToString(CultureInfo.InvariantCulture) });
+
+        var route = Regex.Match(path, "^/(?:users/me/calendarList/([^/]+)|calendars/([^/]+)/events)$");
+        var id = Uri.UnescapeDataString(route.Groups[1].Success ? route.Groups[1].Value : route.Groups[2].Value);
+        var calendar = calendars.FirstOrDefault(c => (string?)c!["id"] == id);
+        if (!route.Success || calendar == null)
+            return Error(404, "notFound");
+        if (route.Groups[1].Success)
+            return (200, WithoutEvents(calendar));
+
+        string? Time(JsonNode time) => (string?)time["dateTime"] ?? (string?)time["date"];
+        (page, next) = Slice(InRange(calendar, request.QueryString["timeMin"], request.QueryString["timeMax"], Time), request.QueryString["pageToken"]);
+        return (200, new JsonObject { ["items"] = page, ["nextPageToken"] = next?.ToString(CultureInfo.InvariantCulture) });
     }
 
     private (int, JsonNode) Graph(HttpListenerRequest request, string path)
@@ -77,7 +107,7 @@ public sealed class CalendarServer : IDisposable
 
         var calendars = graph["calendars"]!.AsArray();
         if (path == "/me/calendars")
-            return (200, Page(calendars.Select(c => WithoutEvents(c!)).ToArray(), request));
+            return (200, new JsonObject { ["value"] = new JsonArray(calendars.Select(c => WithoutEvents(c!)).ToArray()) });
         if (path == "/me/mailboxSettings/timeZone")
             return (200, new JsonObject { ["value"] = (string?)graph["timeZone"] });
 
@@ -90,13 +120,23 @@ public sealed class CalendarServer : IDisposable
         if (calendar == null)
             return Error(404, "ErrorItemNotFound");
 
-        var from = Utc(request.QueryString["startDateTime"]);
-        var to = Utc(request.QueryString["endDateTime"]);
-        var events = calendar["events"]!.AsArray()
-            .Where(e => Utc((string?)e!["start"]!["dateTime"]) < to && Utc((string?)e!["end"]!["dateTime"]) > from)
-            .ToArray();
-        return (200, Page(events, request));
+        var events = InRange(calendar, request.QueryString["startDateTime"], request.QueryString["endDateTime"], time => (string?)time["dateTime"]);
+        var (page, next) = Slice(events, request.QueryString["$skip"]);
+        var result = new JsonObject { ["value"] = page };
+        if (next != null)
+        {
+            var query = HttpUtility.ParseQueryString(request.Url!.Query);
+            query["$skip"] = next.Value.ToString(CultureInfo.InvariantCulture);
+            result["@odata.nextLink"] = new UriBuilder(request.Url) { Query = query.ToString() }.Uri.AbsoluteUri;
+        }
+        return (200, result);
     }
+
+    // The calendar's events that overlap [from, to).
+    private static JsonNode?[] InRange(JsonNode calendar, string? from, string? to, Func<JsonNode, string?> time) =>
+        calendar["events"]!.AsArray()
+            .Where(e => Utc(time(e!["start"]!)) < Utc(to) && Utc(time(e!["end"]!)) > Utc(from))
+            .ToArray();
 
     private static JsonNode WithoutEvents(JsonNode calendar)
     {
@@ -105,18 +145,12 @@ public sealed class CalendarServer : IDisposable
         return copy;
     }
 
-    // One page of the items from $skip on, with the link to the next page where there is one.
-    private static JsonObject Page(JsonNode?[] items, HttpListenerRequest request)
+    // The page of the items from the given index on, and the next page's index where there is one.
+    private static (JsonArray Page, int? Next) Slice(JsonNode?[] items, string? from)
     {
-        var skip = int.TryParse(request.QueryString["$skip"], out var value) ? value : 0;
-        var page = new JsonObject { ["value"] = new JsonArray(items.Skip(skip).Take(PageSize).Select(i => i!.DeepClone()).ToArray()) };
-        if (skip + PageSize < items.Length)
-        {
-            var query = HttpUtility.ParseQueryString(request.Url!.Query);
-            query["$skip"] = (skip + PageSize).ToString(CultureInfo.InvariantCulture);
-            page["@odata.nextLink"] = new UriBuilder(request.Url) { Query = query.ToString() }.Uri.AbsoluteUri;
-        }
-        return page;
+        var skip = int.TryParse(from, out var value) ? value : 0;
+        var page = new JsonArray(items.Skip(skip).Take(PageSize).Select(i => i!.DeepClone()).ToArray());
+        return (page, skip + PageSize < items.Length ? skip + PageSize : null);
     }
 
     private static DateTime Utc(string? time) =>

@@ -3,13 +3,13 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using Oblatix.ManicTime.Client.Main.Views;
-using Oblatix.ManicTime.Client.Views;
-using Oblatix.ManicTime.Common;
-using Oblatix.ManicTime.Common.Core;
-using Oblatix.ManicTime.Common.Localization;
-using Oblatix.ManicTime.Plugins.Timelines;
-using Oblatix.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Client.Main.Views;
+using Finkit.ManicTime.Client.Views;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Common.Core;
+using Finkit.ManicTime.Common.Localization;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared.Helpers;
 using ClientPlugins.Timelines.GoogleCalendar.Properties;
 
 namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
@@ -199,10 +199,10 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                 if (userCredential == null)
                     return false;
 
-                timeline = (GoogleCalendarTimeline) timelineFactory.Create("GoogleCalendarTimeline", "T");
+                timeline = (GoogleCalendarTimeline) timelineFactory.Create(GoogleCalendarPlugin.TimelineTypeName, "T");
                 timeline.TimelineKey = timelineKey;
                 timeline.SourceAddress = "";
-                timeline.SourceTypeName = "GoogleCalendarTimeline";
+                timeline.SourceTypeName = GoogleCalendarPlugin.SourceTypeName;
             }
             else
             {
