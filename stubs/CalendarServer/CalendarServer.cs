@@ -82,9 +82,8 @@ public sealed class CalendarServer : IDisposable
             return Error(401, "authError");
 
         var calendars = google["calendars"]!.AsArray();
-        var (page, next) = Slice(calendars.Select(c => WithoutEvents(c!)).ToArray(), request.QueryString["pageToken"]);
         if (path == "/users/me/calendarList")
-            return (200, new JsonObject { ["items"] = page, ["nextPageToken"] = next?.ToString(CultureInfo.InvariantCulture) });
+            return (200, GooglePage(calendars.Select(c => WithoutEvents(c!)).ToArray(), request));
 
         var route = Regex.Match(path, "^/(?:users/me/calendarList/([^/]+)|calendars/([^/]+)/events)$");
         var id = Uri.UnescapeDataString(route.Groups[1].Success ? route.Groups[1].Value : route.Groups[2].Value);
@@ -94,9 +93,14 @@ public sealed class CalendarServer : IDisposable
         if (route.Groups[1].Success)
             return (200, WithoutEvents(calendar));
 
-        string? Time(JsonNode time) => (string?)time["dateTime"] ?? (string?)time["date"];
-        (page, next) = Slice(InRange(calendar, request.QueryString["timeMin"], request.QueryString["timeMax"], Time), request.QueryString["pageToken"]);
-        return (200, new JsonObject { ["items"] = page, ["nextPageToken"] = next?.ToString(CultureInfo.InvariantCulture) });
+        var events = InRange(calendar, request.QueryString["timeMin"], request.QueryString["timeMax"], time => (string?)time["dateTime"] ?? (string?)time["date"]);
+        return (200, GooglePage(events, request));
+    }
+
+    private static JsonObject GooglePage(JsonNode?[] items, HttpListenerRequest request)
+    {
+        var (page, next) = Slice(items, request.QueryString["pageToken"]);
+        return new JsonObject { ["items"] = page, ["nextPageToken"] = next?.ToString(CultureInfo.InvariantCulture) };
     }
 
     private (int, JsonNode) Graph(HttpListenerRequest request, string path)
