@@ -60,14 +60,7 @@ public sealed class ExchangeCalendarTests : IDisposable
         return timeline;
     }
 
-    private async Task<(DayViewLoadResult? Result, Exception? Error)> LoadDay(Timeline timeline)
-    {
-        var completed = new TaskCompletionSource<(Dictionary<Timeline, DayViewLoadResult>, Exception)>();
-        host.Loader.SourceTypes.DayViewLoaders[TypeName].BeginLoad(new() { [timeline] = null! }, Day, Day.AddDays(1),
-            (results, error) => completed.TrySetResult((results, error)));
-        var (results, error) = await completed.Task.WaitAsync(TimeSpan.FromSeconds(30));
-        return (results[timeline], error);
-    }
+    private Task<(DayViewLoadResult? Result, Exception? Error)> LoadDay(Timeline timeline) => host.LoadDay(timeline, Day, Day.AddDays(1));
 
     private void SetRoots(string organized, string invited)
     {

@@ -58,14 +58,7 @@ public sealed class GoogleCalendarTests : IDisposable
         return timeline;
     }
 
-    private async Task<(DayViewLoadResult? Result, Exception? Error)> LoadDay(Timeline timeline)
-    {
-        var completed = new TaskCompletionSource<(Dictionary<Timeline, DayViewLoadResult>, Exception)>();
-        host.Loader.SourceTypes.DayViewLoaders[TypeName].BeginLoad(new() { [timeline] = null! }, Day.AddHours(4), Day.AddHours(28),
-            (results, error) => completed.TrySetResult((results, error)));
-        var (results, error) = await completed.Task.WaitAsync(TimeSpan.FromSeconds(30));
-        return (Assert.Single(results, r => r.Key == timeline).Value, error);
-    }
+    private Task<(DayViewLoadResult? Result, Exception? Error)> LoadDay(Timeline timeline) => host.LoadDay(timeline, Day.AddHours(4), Day.AddHours(28));
 
     [Fact]
     public void PluginRegistersItsTimelineLoaderFetcherWizardAndSourceType()

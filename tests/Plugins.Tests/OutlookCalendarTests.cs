@@ -30,16 +30,13 @@ public class OutlookCalendarTests
     [Fact]
     public async Task LoaderReportsItsTimelineWithTheErrorWhenNoOutlookRuns()
     {
-        var loader = new TestHost(typeof(OutlookCalendarPlugin).Assembly).Loader;
-        var timeline = loader.TimelineTypes.Create(TypeName, TypeName);
-        var completed = new TaskCompletionSource<(Dictionary<Timeline, DayViewLoadResult>, Exception)>();
+        var host = new TestHost(typeof(OutlookCalendarPlugin).Assembly);
+        var timeline = host.Loader.TimelineTypes.Create(TypeName, TypeName);
 
-        loader.SourceTypes.DayViewLoaders[TypeName].BeginLoad(new() { [timeline] = null }, DateTime.Today, DateTime.Today.AddDays(1),
-            (results, error) => completed.SetResult((results, error)));
-        var (results, error) = await completed.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        var (result, error) = await host.LoadDay(timeline, DateTime.Today, DateTime.Today.AddDays(1));
 
+        Assert.Null(result);
         Assert.NotNull(error);
-        Assert.Null(Assert.Single(results, r => r.Key == timeline).Value);
     }
 
     [Fact]

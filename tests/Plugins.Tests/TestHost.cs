@@ -1,9 +1,14 @@
 using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Finkit.ManicTime.Client.Views.DayView;
+using Finkit.ManicTime.Plugins.Timelines;
 using System.IO;
 using System.Reflection;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using Xunit;
 
 namespace Plugins.Tests;
 
@@ -22,6 +27,16 @@ public class TestHost
         AppSettings = new GlobalAppSettings(DataDir);
         Loader = new PluginLoader(AppSettings);
         Services = Loader.Load(assembly);
+    }
+
+    // Loads the timeline's day through the day view loader registered for its type, as the day view does.
+    public async Task<(DayViewLoadResult? Result, Exception? Error)> LoadDay(Timeline timeline, DateTime from, DateTime to)
+    {
+        var completed = new TaskCompletionSource<(Dictionary<Timeline, DayViewLoadResult>, Exception)>();
+        Loader.SourceTypes.DayViewLoaders[timeline.TypeName].BeginLoad(new() { [timeline] = null! }, from, to,
+            (results, error) => completed.TrySetResult((results, error)));
+        var (results, error) = await completed.Task.WaitAsync(TimeSpan.FromSeconds(30));
+        return (Assert.Single(results, r => r.Key == timeline).Value, error);
     }
 
     public DocumentInfo? GetDocument(string processName, string title, int majorVersion = 1, nint handle = 1, int processId = 1) =>
