@@ -63,6 +63,7 @@ namespace Finkit.ManicTime.Common.Localization
 
 namespace Finkit.ManicTime.Common.Core
 {
+    // The view runs the command's action while it can execute.
     public class DelegateCommand(Action execute)
     {
         public bool CanExecute { get; set; } = true;

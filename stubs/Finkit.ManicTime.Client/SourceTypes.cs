@@ -69,8 +69,6 @@ namespace Finkit.ManicTime.Client.Views.DayView
     public class DayViewLoadResult(Activity[] activities, Folder[] folders, object timestamp)
     {
         public Activity[] Activities { get; } = activities;
-        public Folder[] Folders { get; } = folders;
-        public object Timestamp { get; } = timestamp;
     }
 
     public interface IDayViewLoader
@@ -92,7 +90,6 @@ namespace Finkit.ManicTime.Shared.ManicTimeGrammar
 {
     public enum DefaultNodeBehavior
     {
-        Include,
-        Exclude
+        Include
     }
 }

@@ -154,6 +154,5 @@ namespace Finkit.ManicTime.Plugins.Folders
 {
     public class Folder
     {
-        public string DisplayName { get; set; }
     }
 }

@@ -48,8 +48,6 @@ namespace Finkit.ManicTime.Client.Views
         {
         }
 
-        public void Cancel() => OnCancel();
-
         protected virtual void OnCancel() => OnCloseRequested(MessageButtons.Cancel);
 
         protected void OnCloseRequested(MessageButtons result) => CloseRequested?.Invoke(result);
