@@ -7,15 +7,12 @@ using System.Linq;
 using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using System.Threading.Tasks;
 using AutoCAD;
 using ClientPlugins.Timelines.ExchangeCalendar;
 using ClientPlugins.Timelines.GoogleCalendar;
-using Finkit.ManicTime.Client.Views.DayView;
 using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Common.Win32.COM;
 using Finkit.ManicTime.Plugins.Activities;
-using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.DayStartShifting;
 using Finkit.ManicTime.Shared.ManicTimeGrammar;
@@ -122,22 +119,20 @@ foreach (var entry in session.Timelines)
         var date = entry.Date.DayNumber;
         var dayStartShift = appSettings.GetSnapshot().GetDayStartShift();
 
-        var completed = new TaskCompletionSource<(Dictionary<Timeline, DayViewLoadResult> Results, Exception Error)>();
-        Registered(loader.SourceTypes.DayViewLoaders, entry.Type, "day view loader").BeginLoad(new() { [timeline] = null! },
-            date.AsStartDateTime(dayStartShift), date.AsEndDateTime(dayStartShift), (results, error) => completed.TrySetResult((results, error)));
-        var loaded = completed.Task.WaitAsync(TimeSpan.FromMinutes(1)).Result;
-        PrintActivities("day view", () => loaded.Error == null ? loaded.Results[timeline].Activities : throw loaded.Error);
-        PrintActivities("fetcher", () => Registered(loader.SourceTypes.ActivityFetchers, entry.Type, "activity fetcher")
-            .Enumerate(timeline, date, date, "", DefaultNodeBehavior.Include).ToArray());
+        PrintActivities("day view", () =>
+        {
+            var (results, error) = loader.LoadDay(entry.Type, timeline, date.AsStartDateTime(dayStartShift), date.AsEndDateTime(dayStartShift)).Result;
+            return error == null ? results[timeline].Activities : throw error;
+        });
+        PrintActivities("fetcher", () => loader.SourceTypes.ActivityFetchers.TryGetValue(entry.Type, out var fetcher)
+            ? fetcher.Enumerate(timeline, date, date, "", DefaultNodeBehavior.Include).ToArray()
+            : throw new InvalidOperationException($"no activity fetcher is registered for {entry.Type}"));
     }
     catch (Exception ex)
     {
         Console.WriteLine($"  failed: {ex.GetBaseException().GetType().Name}: {ex.GetBaseException().Message}");
     }
 }
-
-static T Registered<T>(IDictionary<string, T> registry, string sourceType, string what) =>
-    registry.TryGetValue(sourceType, out var registered) ? registered : throw new InvalidOperationException($"no {what} is registered for {sourceType}");
 
 static void PrintActivities(string source, Func<Activity[]> getActivities)
 {

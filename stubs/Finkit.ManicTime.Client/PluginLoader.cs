@@ -6,6 +6,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
+using Finkit.ManicTime.Client.Views.DayView;
 using Finkit.ManicTime.Client.Timelines.Messaging;
 using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Common.Servers.Repositories;
@@ -66,6 +68,17 @@ namespace Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager
             foreach (var descriptor in services.Where(d => d.ServiceType == typeof(IApplicationStatusProvider)))
                 Try(descriptor.ImplementationType, () => ApplicationStatusProviders.Add((IApplicationStatusProvider)Create(provider, descriptor)));
             return provider;
+        }
+
+        // A timeline's day through the day view loader registered for its source type, as the host's day view loads it.
+        public async Task<(Dictionary<Timeline, DayViewLoadResult> Results, Exception Error)> LoadDay(string sourceTypeName, Timeline timeline,
+            DateTime fromLocalTime, DateTime toLocalTime)
+        {
+            if (!SourceTypes.DayViewLoaders.TryGetValue(sourceTypeName, out var dayViewLoader))
+                throw new InvalidOperationException($"no day view loader is registered for {sourceTypeName}");
+            var completed = new TaskCompletionSource<(Dictionary<Timeline, DayViewLoadResult>, Exception)>();
+            dayViewLoader.BeginLoad(new() { [timeline] = null! }, fromLocalTime, toLocalTime, (results, error) => completed.TrySetResult((results, error)));
+            return await completed.Task.WaitAsync(TimeSpan.FromMinutes(1));
         }
 
         // The first document that a retriever finds, in their call order, with the retriever that found it.

@@ -29,13 +29,10 @@ public class TestHost
         Services = Loader.Load(assembly);
     }
 
-    // Loads the timeline's day through the day view loader registered for its type, as the day view does.
+    // The timeline's day as the day view loads it, and the error; the results hold the timeline.
     public async Task<(DayViewLoadResult? Result, Exception? Error)> LoadDay(Timeline timeline, DateTime from, DateTime to)
     {
-        var completed = new TaskCompletionSource<(Dictionary<Timeline, DayViewLoadResult>, Exception)>();
-        Loader.SourceTypes.DayViewLoaders[timeline.TypeName].BeginLoad(new() { [timeline] = null! }, from, to,
-            (results, error) => completed.TrySetResult((results, error)));
-        var (results, error) = await completed.Task.WaitAsync(TimeSpan.FromSeconds(30));
+        var (results, error) = await Loader.LoadDay(timeline.TypeName, timeline, from, to);
         return (Assert.Single(results, r => r.Key == timeline).Value, error);
     }
 
