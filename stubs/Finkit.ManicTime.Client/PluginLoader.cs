@@ -1,6 +1,8 @@
 // Stand-in of the host's plug-in loading: per plug-in assembly a context and a service collection with the
-// host's services (settings, logging, translator, the timeline and source type registries), the assembly's configurators run on it, its [Plugin] classes created, and each registered
-// document retriever and status provider created on its own, a failure logged and skipped.
+// host's services (settings, logging, translator, the timeline and source type registries), the assembly's
+// configurators run on it, its [Plugin] classes created, and each registered document retriever and status
+// provider created on its own, a failure logged and skipped. Then what the host calls: the documents, the
+// statuses and a timeline's day view.
 using System;
 using System.Collections.Generic;
 using System.IO;
