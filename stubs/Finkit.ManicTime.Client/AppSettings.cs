@@ -23,11 +23,12 @@ namespace Finkit.ManicTime.Shared.AppSettings
             Action<IGlobalAppSettingsSnapshot>[] subscribers;
             lock (_subscribers)
                 subscribers = _subscribers.ToArray();
+            var snapshot = GetSnapshot();
             foreach (var subscriber in subscribers)
             {
                 try
                 {
-                    subscriber(GetSnapshot());
+                    subscriber(snapshot);
                 }
                 catch (Exception ex)
                 {
@@ -54,8 +55,14 @@ namespace Finkit.ManicTime.Shared.AppSettings
         }
 
         // The root activity prefixes of Exchange events that the user organizes or is invited to; "nodata" when unset.
-        public string AppExchangeCalendarRootActivity => GetSnapshot().Get<string>(nameof(AppExchangeCalendarRootActivity)) ?? "nodata";
-        public string AppExchangeCalendarRootInvited => GetSnapshot().Get<string>(nameof(AppExchangeCalendarRootInvited)) ?? "nodata";
+        public string AppExchangeCalendarRootActivity => GetString(nameof(AppExchangeCalendarRootActivity)) ?? "nodata";
+        public string AppExchangeCalendarRootInvited => GetString(nameof(AppExchangeCalendarRootInvited)) ?? "nodata";
+
+        private string GetString(string key)
+        {
+            lock (_values)
+                return _values.GetValueOrDefault(key) as string;
+        }
 
         public IGlobalAppSettingsSnapshot GetSnapshot()
         {
