@@ -70,7 +70,7 @@ namespace Plugins.CustomTitle
 
         // The full path of the newest recent file named by the title: from the jump list that served the process
         // before, else from all of them. A path last used longer ago than the soft cache time may be an older file
-        // of the same name, so it isn't final; no path is final, for the caller to try again.
+        // of the same name, so it isn't final. A missing path is final; the caller counts its retries.
         public (string? Path, bool IsFinal) GetRecentFilePathDocument(string title, int processId)
         {
             try

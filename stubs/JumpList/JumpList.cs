@@ -31,9 +31,9 @@ namespace JumpList.Automatic
             reader.ReadBytes(24); // pinned entries, last entry id, add and delete actions
             for (var i = 0; i < count; i++)
             {
-                reader.ReadBytes(version == 1 ? 100 : 96); // checksum, object ids, host name, entry id, access count
+                reader.ReadBytes(100); // checksum, object ids, host name, entry number, access count
                 var lastModified = DateTimeOffset.FromFileTime(reader.ReadInt64());
-                reader.ReadBytes(version == 1 ? 4 : 16); // pin status, access count
+                reader.ReadBytes(version == 1 ? 4 : 20); // pin status; from version 2 on, access count and more
                 var path = Encoding.Unicode.GetString(reader.ReadBytes(reader.ReadUInt16() * 2));
                 if (version > 1)
                     reader.ReadInt32();

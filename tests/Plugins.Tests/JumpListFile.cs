@@ -20,10 +20,10 @@ public static class JumpListFile
         writer.Write(new byte[24]);
         foreach (var entry in entries)
         {
-            writer.Write(new byte[96]);
+            writer.Write(new byte[100]);
             writer.Write(entry.LastModified.ToFileTime());
             writer.Write(-1);
-            writer.Write(new byte[12]);
+            writer.Write(new byte[16]);
             writer.Write((ushort)entry.Path.Length);
             writer.Write(Encoding.Unicode.GetBytes(entry.Path));
             writer.Write(0);
