@@ -129,7 +129,8 @@ public class Office365CalendarService
     public Office365CalendarEvent[] ListEventsForDate(GlobalAppSettings appSettings, string? userId, string? authorizeUrl,
         string? accessToken, DateTime from, DateTime to, bool forceRefresh)
     {
-        return dataAccessApi.GetCalendarItemsForUser(accessToken!, userId, from, to)
+        Authenticate(null).GetAwaiter().GetResult();
+        return dataAccessApi.GetCalendarItemsForUser(globCredentials.AccessToken!, userId, from, to)
             .ToBlockingEnumerable()
             .Select(item => new Office365CalendarEvent(item))
             .Where(ev => HasRootPrefix(ev.IsOrganizer ? appSettings.AppExchangeCalendarRootActivity : appSettings.AppExchangeCalendarRootInvited, ev.Subject))

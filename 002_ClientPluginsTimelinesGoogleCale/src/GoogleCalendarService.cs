@@ -68,7 +68,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                     Id = c.Id,
                     Summary = c.Summary,
                     Description = c.Description,
-                    BackgroundColor = new SolidColorBrush(ClientColorHelper.FromArgb(ColorHelper.ToRgb(c.BackgroundColor)))
+                    BackgroundColor = (SolidColorBrush)new SolidColorBrush(ClientColorHelper.FromArgb(ColorHelper.ToRgb(c.BackgroundColor))).GetAsFrozen()
                 })
                 .ToArray();
         }

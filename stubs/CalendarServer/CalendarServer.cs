@@ -58,7 +58,17 @@ public sealed class CalendarServer : IDisposable
                 return;
             }
 
-            var (status, body) = Route(context.Request);
+            (int Status, JsonNode Body) answer;
+            try
+            {
+                answer = Route(context.Request);
+            }
+            catch (Exception ex)
+            {
+                answer = Error(400, ex.Message);
+            }
+
+            var (status, body) = answer;
             var bytes = Encoding.UTF8.GetBytes(body.ToJsonString());
             context.Response.StatusCode = status;
             context.Response.ContentType = "application/json";

@@ -72,10 +72,9 @@ namespace UIAComWrapper
         }
     }
 
-    public class AutomationElementCollection(IReadOnlyList<AutomationElement> elements) : IEnumerable<AutomationElement>
+    public class AutomationElementCollection(IReadOnlyList<AutomationElement> elements) : IEnumerable
     {
-        public IEnumerator<AutomationElement> GetEnumerator() => elements.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        public IEnumerator GetEnumerator() => elements.GetEnumerator();
     }
 
     public class ValuePattern(string value)

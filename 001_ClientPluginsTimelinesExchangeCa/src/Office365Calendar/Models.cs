@@ -10,7 +10,7 @@ public class Office365CalendarData
 
     // "#RRGGBB", or null where the calendar has none.
     [JsonPropertyName("hexColor")]
-    public string? Color { get; init => field = string.IsNullOrEmpty(value) ? null : value; }
+    public string? Color { get; init; }
 
     [JsonPropertyName("isDefaultCalendar")]
     public bool IsDefault { get; init; }

@@ -84,7 +84,7 @@ public partial class BluebeamRevuRetriever : DocumentRetreiverBase
                 return null;
             }
 
-            if (!match.Success || match.Groups.Count < 2)
+            if (!match.Success && match.Groups.Count < 2)
                 return null;
 
             return match.Groups

@@ -43,7 +43,8 @@ namespace Plugins.Common
             var element = AutomationElement.FromHandle(windowHandle);
             for (var level = 0; element != null && level < rules.Length; level++)
             {
-                element = element.FindAll(TreeScope.Children, Condition.TrueCondition).FirstOrDefault(rules[level].IsMatch);
+                element = element.FindAll(TreeScope.Children, Condition.TrueCondition).Cast<AutomationElement>()
+                    .FirstOrDefault(rules[level].IsMatch);
                 if (element == null && logBreaks)
                     logger.LogDebug("Automation path breaks at level {Level}", level);
             }
