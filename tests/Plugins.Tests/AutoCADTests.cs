@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.InteropServices;
 using AutoCAD;
 using Finkit.ManicTime.Common.Win32.COM;
@@ -6,11 +7,13 @@ using Xunit;
 
 namespace Plugins.Tests;
 
-public class AutoCADTests
+public sealed class AutoCADTests : IDisposable
 {
     private const string ProgId = "AutoCAD.Application";
     private const string Title = "Autodesk AutoCAD 2024 - [Plan.dwg]";
     private readonly TestHost host = new(typeof(AutoCADRetriever).Assembly);
+
+    public void Dispose() => host.Dispose();
 
     // The CAD program answering RPC_E_SERVERCALL_RETRYLATER for its first calls.
     public class BusyApplication(int busyCalls, string fullName)

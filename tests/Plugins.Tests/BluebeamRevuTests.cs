@@ -6,9 +6,11 @@ using Xunit;
 
 namespace Plugins.Tests;
 
-public class BluebeamRevuTests
+public sealed class BluebeamRevuTests : IDisposable
 {
     private readonly TestHost host = new(typeof(BluebeamRevuRetriever).Assembly);
+
+    public void Dispose() => host.Dispose();
 
     public BluebeamRevuTests()
     {

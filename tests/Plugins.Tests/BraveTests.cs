@@ -1,3 +1,4 @@
+using System;
 using ManicTime.Client.Plugins.Brave;
 using ManicTime.Client.Tracker.EventTracking.Handlers.StatusTracking;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
@@ -7,10 +8,12 @@ using Xunit;
 
 namespace Plugins.Tests;
 
-public class BraveTests
+public sealed class BraveTests : IDisposable
 {
     private const nint Window = 300;
     private readonly TestHost host = new(typeof(BraveApplicationStatusProvider).Assembly);
+
+    public void Dispose() => host.Dispose();
 
     private static AutomationElement Node(ControlType type, params AutomationElement[] children) => new(type, children: children);
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -8,34 +9,50 @@ using Xunit;
 
 namespace Plugins.Tests;
 
-public class CustomTitleTests
+public sealed class CustomTitleTests : IDisposable
 {
     private const string IsEnabledKey = "Plugins.CustomTitle.JumpListIsEnabled";
     private const string OldRules = "CustomTitleRules\\__AppDefaultRules.json";
     private static readonly string ContentDir = Path.Combine("Plugins", "Plugins.CustomTitle");
     private static readonly string LocalRules = Path.Combine(ContentDir, "CustomTitleRules.local.txt");
     private readonly string jumpLists;
+    private readonly string rules;
+    private readonly string config;
     private readonly string localDir;
     private readonly string commonDir;
+    private readonly List<IDisposable> started = new();
 
     public CustomTitleTests()
     {
-        var rules = Directory.CreateTempSubdirectory("custom-title").FullName;
+        rules = Directory.CreateTempSubdirectory("custom-title").FullName;
         localDir = Directory.CreateDirectory(Path.Combine(rules, "local")).FullName;
         commonDir = Directory.CreateDirectory(Path.Combine(rules, "common")).FullName;
-        var config = Directory.CreateTempSubdirectory("config").FullName;
+        config = Directory.CreateTempSubdirectory("config").FullName;
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
         jumpLists = Path.Combine(config, "Microsoft\\Windows\\Recent\\AutomaticDestinations");
     }
 
-    private static TestHost Load(Action<string>? prepare = null) => new(typeof(CustomTitlePlugin).Assembly, prepare);
+    public void Dispose()
+    {
+        started.ForEach(s => s.Dispose());
+        Directory.Delete(rules, true);
+        Directory.Delete(config, true);
+    }
+
+    private T Started<T>(T disposable) where T : IDisposable
+    {
+        started.Add(disposable);
+        return disposable;
+    }
+
+    private TestHost Load(Action<string>? prepare = null) => Started(new TestHost(typeof(CustomTitlePlugin).Assembly, prepare));
 
     private CustomTitleRetreiver Retreiver(string localRules, string? commonRules = null)
     {
         File.WriteAllText(Path.Combine(localDir, "CustomTitleRules.local.txt"), localRules);
         if (commonRules != null)
             File.WriteAllText(Path.Combine(commonDir, "CustomTitleRules.txt"), commonRules);
-        return new CustomTitleRetreiver(commonDir, localDir, new JumpListRecentFileRetriever());
+        return Started(new CustomTitleRetreiver(commonDir, localDir, new JumpListRecentFileRetriever()));
     }
 
     private static (string? Group, string? Name) Document(CustomTitleRetreiver retreiver, string process, string title, int processId = 1)
@@ -45,14 +62,17 @@ public class CustomTitleTests
     }
 
     [Fact]
-    public void StartWritesTheDefaultRulesFileOfCommentLines()
+    public void StartWritesTheRulesFileOnlyWhenItIsMissing()
     {
-        var host = Load();
+        Assert.True(File.Exists(Path.Combine(Load().DataDir, LocalRules)));
 
-        var lines = File.ReadAllLines(Path.Combine(host.DataDir, LocalRules));
-        Assert.NotEmpty(lines);
-        Assert.All(lines, line => Assert.StartsWith("#", line));
-        Assert.Null(host.GetDocument("notepad", "Report.txt - Notepad"));
+        const string changedRules = "notepad\t^(.+) - Notepad$";
+        var second = Load(dataDir =>
+        {
+            Directory.CreateDirectory(Path.Combine(dataDir, ContentDir));
+            File.WriteAllText(Path.Combine(dataDir, LocalRules), changedRules);
+        });
+        Assert.Equal(changedRules, File.ReadAllText(Path.Combine(second.DataDir, LocalRules)));
     }
 
     [Fact]
@@ -85,10 +105,11 @@ public class CustomTitleTests
     [Fact]
     public void TitlePatternNamesTheDocumentByItsFirstNonEmptyGroup()
     {
-        var retreiver = Retreiver("# app\t^(.+)$\napp\t^(?:\\[(.*)\\] )?(.+) - App$");
+        var retreiver = Retreiver("#app\t^(.+)$\napp\t^(?:\\[(.*)\\] )?(.+) - App$");
 
         Assert.Equal(("Notes.txt", "Notes.txt"), Document(retreiver, "APP", "Notes.txt - App"));
-        Assert.Equal((null, null), Document(retreiver, "other", "Notes.txt - App", 2));
+        Assert.Equal(("Draft", "Draft"), Document(retreiver, "app", "[Draft] Notes.txt - App", 2));
+        Assert.Equal((null, null), Document(retreiver, "#app", "Notes.txt - App", 3));
     }
 
     [Fact]

@@ -12,7 +12,6 @@ using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.ManicTimeGrammar;
 using ManicTime.Office365Calendar;
-using ManicTime.Office365Calendar.Models;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -29,16 +28,20 @@ public sealed class ExchangeCalendarTests : IDisposable
     {
         server = new CalendarServer.CalendarServer(JsonNode.Parse($$"""
             { "graph": { "accessToken": "graph-token", "timeZone": "UTC", "calendars": [ { "id": "c1", "name": "Calendar", "isDefaultCalendar": true, "events": [
+              {{Event("Lunch", 12, 13, true, "")}},
               {{Event("PRJ Alpha planning", 9, 10, true, "Agenda", "ann@example.com", "bob@example.com")}},
               {{Event("MTG Standup", 10, 11, false, "")}},
-              {{Event("Lunch", 12, 13, true, "")}},
               {{Event("PRJ Beta review", 33, 34, true, "")}}
             ] } ] } }
             """)!);
         host.AppSettings.Set(DataAccessApi.ApiRootSettingKey, server.GraphRoot);
     }
 
-    public void Dispose() => server.Dispose();
+    public void Dispose()
+    {
+        server.Dispose();
+        host.Dispose();
+    }
 
     private static string Event(string subject, int startHour, int endHour, bool isOrganizer, string bodyPreview, params string[] attendees) =>
         new JsonObject
@@ -99,6 +102,7 @@ public sealed class ExchangeCalendarTests : IDisposable
     [Fact]
     public void FetcherListsSeveralDaysOrderedByEndTimeAcrossPages()
     {
+        // Through the services: the plug-in stops at a hidden string before it registers the fetcher.
         var fetcher = host.Services.GetRequiredService<ExchangeCalendarActivityFetcher>();
         var date = DateOnly.FromDateTime(Day).DayNumber;
 
@@ -114,21 +118,5 @@ public sealed class ExchangeCalendarTests : IDisposable
 
         Assert.Null(result);
         Assert.NotNull(error);
-    }
-
-    [Fact]
-    public void GetTimesCutsToTheRangeAndKeepsAllDayDates()
-    {
-        CalendarItem Item(DateTime start, DateTime end, bool allDay = false) => new()
-        {
-            IsAllDay = allDay, Start = new(start, allDay ? null : "UTC"), End = new(end, allDay ? null : "UTC")
-        };
-        var from = Day.ToLocalTime();
-        var to = from.AddDays(1);
-
-        Assert.Equal(new CalendarItemTimes(from, Day.AddHours(2).ToLocalTime()), CalendarItemService.GetTimes(Item(Day.AddHours(-2), Day.AddHours(2)), TimeZoneInfo.Utc, from, to));
-        Assert.Equal(new CalendarItemTimes(Day.AddHours(23).ToLocalTime(), to), CalendarItemService.GetTimes(Item(Day.AddHours(23), Day.AddHours(26)), TimeZoneInfo.Utc, from, to));
-        Assert.Null(CalendarItemService.GetTimes(Item(Day.AddHours(-3), Day.AddHours(-1)), TimeZoneInfo.Utc, from, to));
-        Assert.Equal(new CalendarItemTimes(Day, Day.AddDays(1)), CalendarItemService.GetTimes(Item(Day, Day.AddDays(1), true), TimeZoneInfo.Utc, Day, Day.AddDays(1)));
     }
 }

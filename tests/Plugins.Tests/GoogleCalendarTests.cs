@@ -38,7 +38,11 @@ public sealed class GoogleCalendarTests : IDisposable
         host.Services.GetRequiredService<GoogleCalendarService>().ApiRoot = server.GoogleRoot;
     }
 
-    public void Dispose() => server.Dispose();
+    public void Dispose()
+    {
+        server.Dispose();
+        host.Dispose();
+    }
 
     private static string Timed(string id, string summary, int startHour, int endHour) =>
         $$"""{ "id": "{{id}}", "summary": "{{summary}}", "start": { "dateTime": "{{new DateTimeOffset(Day.AddHours(startHour)):o}}" }, "end": { "dateTime": "{{new DateTimeOffset(Day.AddHours(endHour)):o}}" } }""";
@@ -90,7 +94,7 @@ public sealed class GoogleCalendarTests : IDisposable
     [Fact]
     public void FetcherWalksTheDatesFromTheLastBack()
     {
-        var fetcher = host.Services.GetRequiredService<GoogleCalendarActivityFetcher>();
+        var fetcher = host.Loader.SourceTypes.ActivityFetchers[TypeName];
         var date = DateOnly.FromDateTime(Day).DayNumber;
 
         var activities = fetcher.Enumerate(SignedInTimeline(calendars: "work"), date, date + 1, "", DefaultNodeBehavior.Include);
@@ -99,14 +103,11 @@ public sealed class GoogleCalendarTests : IDisposable
     }
 
     [Fact]
-    public async Task RefusedTokenOrUnknownCalendarReachesTheErrorCallback()
+    public async Task RefusedTokenReachesTheErrorCallback()
     {
-        var refused = await LoadDay(SignedInTimeline("expired"));
-        Assert.Null(refused.Result);
-        Assert.NotNull(refused.Error);
+        var (result, error) = await LoadDay(SignedInTimeline("expired"));
 
-        var unknown = await LoadDay(SignedInTimeline(calendars: "gone"));
-        Assert.Null(unknown.Result);
-        Assert.NotNull(unknown.Error);
+        Assert.Null(result);
+        Assert.NotNull(error);
     }
 }

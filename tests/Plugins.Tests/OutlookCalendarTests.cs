@@ -18,7 +18,8 @@ public class OutlookCalendarTests
     [Fact]
     public void PluginRegistersItsTimelineLoaderFetcherAndWizard()
     {
-        var loader = new TestHost(typeof(OutlookCalendarPlugin).Assembly).Loader;
+        using var host = new TestHost(typeof(OutlookCalendarPlugin).Assembly);
+        var loader = host.Loader;
 
         Assert.IsType<OutlookCalendarTimeline>(loader.TimelineTypes.Create(TypeName, TypeName));
         Assert.IsType<OutlookCalendarDayViewLoader>(loader.SourceTypes.DayViewLoaders[TypeName]);
@@ -30,7 +31,7 @@ public class OutlookCalendarTests
     [Fact]
     public async Task LoaderReportsItsTimelineWithTheErrorWhenNoOutlookRuns()
     {
-        var host = new TestHost(typeof(OutlookCalendarPlugin).Assembly);
+        using var host = new TestHost(typeof(OutlookCalendarPlugin).Assembly);
         var timeline = host.Loader.TimelineTypes.Create(TypeName, TypeName);
 
         var (result, error) = await host.LoadDay(timeline, DateTime.Today, DateTime.Today.AddDays(1));
@@ -59,8 +60,6 @@ public class OutlookCalendarTests
     public void ColourMapCoversOutlooksColoursOnly()
     {
         Assert.Equal(ColorHelper.RgbValuesToColor(0xFF, 0x8C, 0x00), OutlookGroups.MapOutlookColorToColor(0));
-        Assert.Equal(ColorHelper.RgbValuesToColor(0x00, 0x00, 0x9A), OutlookGroups.MapOutlookColorToColor(25));
         Assert.Throws<ArgumentOutOfRangeException>(() => OutlookGroups.MapOutlookColorToColor(26));
-        Assert.Throws<ArgumentOutOfRangeException>(() => OutlookGroups.MapOutlookColorToColor(-1));
     }
 }

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Finkit.ManicTime.Client.Views.DayView;
 using Finkit.ManicTime.Plugins.Timelines;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
@@ -12,8 +13,8 @@ using Xunit;
 
 namespace Plugins.Tests;
 
-// Loads one part as the host does, with a data dir of its own.
-public class TestHost
+// Loads one part as the host does, with a data dir of its own; disposing it stops the part and deletes the dir.
+public sealed class TestHost : IDisposable
 {
     public string DataDir { get; } = Directory.CreateTempSubdirectory("plugins-tests").FullName;
     public GlobalAppSettings AppSettings { get; }
@@ -27,6 +28,14 @@ public class TestHost
         AppSettings = new GlobalAppSettings(DataDir);
         Loader = new PluginLoader(AppSettings);
         Services = Loader.Load(assembly);
+    }
+
+    public void Dispose()
+    {
+        foreach (var plugin in Loader.Plugins.OfType<IDisposable>())
+            plugin.Dispose();
+        ((IDisposable)Services).Dispose();
+        Directory.Delete(DataDir, true);
     }
 
     // The timeline's day as the day view loads it, and the error; the results hold the timeline.
