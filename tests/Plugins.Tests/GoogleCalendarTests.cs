@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
@@ -11,6 +10,7 @@ using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.DayStartShifting;
 using Finkit.ManicTime.Shared.Helpers;
 using Finkit.ManicTime.Shared.ManicTimeGrammar;
+using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using Google.Apis.Auth.OAuth2.Responses;
 using Google.Apis.Util.Store;
 using Microsoft.Extensions.DependencyInjection;
@@ -56,7 +56,7 @@ public sealed class GoogleCalendarTests : IDisposable
         var timeline = (GoogleCalendarTimeline)host.Loader.TimelineTypes.Create(TypeName, TypeName);
         timeline.TimelineKey = Guid.NewGuid().ToString();
         timeline.CalendarsToShow = calendars.Length > 0 ? calendars : ["work", "home"];
-        new FileDataStore(Path.Combine(host.DataDir, "Plugins", "ClientPlugins.Timelines.GoogleCalendar"), true)
+        new FileDataStore(host.Services.GetRequiredService<PluginContext>().ContentDir, true)
             .StoreAsync(timeline.TimelineKey, new TokenResponse { AccessToken = accessToken, ExpiresInSeconds = 3600, IssuedUtc = DateTime.UtcNow })
             .Wait();
         return timeline;
