@@ -86,7 +86,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
                         Activity[] activities = timelineActivities.ToArray();
                         Dictionary<Timeline, DayViewLoadResult> results =
-                            timelinesWithTimestamps.ToDictionary(a => a.Key,
+                            new[] { selectedTimeline }.ToDictionary(a => a,
                                 a => new DayViewLoadResult(activities, new Folder[] { }, null));
                         onLoadComplete(results, null);
                     }

@@ -41,6 +41,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             catch (Exception e)
             {
                 ApplicationLog.WriteError(e);
+                throw;
             }
         }
 
@@ -79,6 +80,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             catch (Exception e)
             {
                 ApplicationLog.WriteError(e);
+                throw;
             }
         }
 

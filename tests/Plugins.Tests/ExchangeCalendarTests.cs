@@ -100,6 +100,24 @@ public sealed class ExchangeCalendarTests : IDisposable
     }
 
     [Fact]
+    public async Task DayViewReportsEachTimelineOnce()
+    {
+        Timeline first = SignedInTimeline(), second = SignedInTimeline();
+        var reported = new List<Timeline[]>();
+        var done = new TaskCompletionSource();
+
+        host.Loader.SourceTypes.DayViewLoaders[TypeName].BeginLoad(new() { [first] = null!, [second] = null! }, Day, Day.AddDays(1), (results, error) =>
+        {
+            reported.Add(results.Keys.ToArray());
+            if (reported.Count == 2)
+                done.SetResult();
+        });
+        await done.Task.WaitAsync(TimeSpan.FromMinutes(1));
+
+        Assert.Equal(new[] { new[] { first }, new[] { second } }, reported);
+    }
+
+    [Fact]
     public void FetcherListsSeveralDaysOrderedByEndTimeAcrossPages()
     {
         // Through the services: the plug-in stops at a hidden string before it registers the fetcher.

@@ -383,10 +383,10 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 
         protected override void OnCancel()
         {
-            if (cancellationTokenSource is not null)
+            if (cancellationTokenSource is { } source)
             {
-                cancellationTokenSource.Cancel();
-                cancellationTokenSource.Dispose();
+                source.Cancel();
+                source.Dispose();
                 OnCloseRequested(MessageButtons.Cancel);
             }
         }
