@@ -5,6 +5,7 @@ using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using ClientPlugins.Timelines.GoogleCalendar;
 using ClientPlugins.Timelines.GoogleCalendar.Wizard;
+using Finkit.ManicTime.Client.Views;
 using Finkit.ManicTime.Client.Views.DayView;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.DayStartShifting;
@@ -100,6 +101,25 @@ public sealed class GoogleCalendarTests : IDisposable
         var activities = fetcher.Enumerate(SignedInTimeline(calendars: "work"), date, date + 1, "", DefaultNodeBehavior.Include);
 
         Assert.Equal(["Retro", "Late deploy", "Late deploy", "Design review"], activities.Select(a => a.DisplayName));
+    }
+
+    [Fact]
+    public async Task EditingATimelineWhoseCalendarsCantBeListedShowsTheError()
+    {
+        var wizard = (AddGoogleCalendarTimelineViewModel)host.Loader.SourceTypes.AddTimelineViewModelFactories[TypeName]();
+        wizard.State = new TimelineEditorWizardState { EditedTimeline = SignedInTimeline("expired") };
+        var shown = new TaskCompletionSource();
+        wizard.PropertyChanged += (_, e) =>
+        {
+            if (e.PropertyName == nameof(wizard.ConnectionSuccessful))
+                shown.TrySetResult();
+        };
+
+        wizard.OnViewLoaded(false);
+        await shown.Task.WaitAsync(TimeSpan.FromMinutes(1));
+
+        Assert.NotNull(wizard.Error);
+        Assert.False(wizard.ConnectionSuccessful);
     }
 
     [Fact]

@@ -135,7 +135,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             if (State.EditedTimeline != null)
             {
                 Title = string.IsNullOrEmpty(State.EditedTimeline.DisplayName) ? Translation.Current["17.20"] : State.EditedTimeline.DisplayName;
-                await UpdateCalendarList();
+                try
+                {
+                    await UpdateCalendarList();
+                }
+                catch (Exception ex)
+                {
+                    Error = ex;
+                }
             }
 
             AuthorizeCommand.CanExecute = State.EditedTimeline == null;
@@ -143,6 +150,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
         private async void AuthorizeCommand_Execute()
         {
+            error = null;
             try
             {
                 IsRefreshing = true;
@@ -212,7 +220,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             timeline.DisplayName = string.IsNullOrEmpty(Title) ? Translation.Current["374"] : Title;
             timeline.UpdateInterval = TimeSpan.FromMinutes(4);
 
-            GoogleCalendarListItem[] list = CalendarList.Where(x => x.IsChecked).ToArray();
+            GoogleCalendarListItem[] list = CalendarList?.Where(x => x.IsChecked).ToArray() ?? new GoogleCalendarListItem[0];
             if (!list.Any())
             {
                 Error = new ArgumentException("375");
