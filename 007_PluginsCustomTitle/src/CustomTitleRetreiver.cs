@@ -251,9 +251,9 @@ namespace Plugins.CustomTitle
                     {
                         ProcessName = l[0].Trim(),
                         TitlePattern = l[1].Trim(),
-                        TitleReplacement = GetTrimmedPart(l, 7),
-                        DocumentPattern = GetTrimmedPart(l, 4),
-                        DocumentReplacement = GetTrimmedPart(l, 6)
+                        TitleReplacement = GetTrimmedPart(l, 3),
+                        DocumentPattern = GetTrimmedPart(l, 2),
+                        DocumentReplacement = GetTrimmedPart(l, 4)
                     })
                     .ToArray();
             }

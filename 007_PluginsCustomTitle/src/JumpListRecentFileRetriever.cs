@@ -244,7 +244,7 @@ namespace Plugins.CustomTitle
                 return false;
             }
 
-            return _excludedTypes.Contains(fileSystemInfo.FileName) is false;
+            return _excludedTypes.Contains(Path.GetExtension(fileSystemInfo.FileName)) is false;
         }
         private void EnsureEncodingRegistered()
         {

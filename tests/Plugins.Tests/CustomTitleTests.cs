@@ -115,7 +115,7 @@ public sealed class CustomTitleTests : IDisposable
     [Fact]
     public void ReplacementsNameTheGroupAndTheDocument()
     {
-        var retreiver = Retreiver("app\t^(.+) - (.+) - App$\t\t\t^(.+) - (.+) - App$\t\t$2/$1\tProject $2");
+        var retreiver = Retreiver("app\t^(.+) - (.+) - App$\t^(.+) - (.+) - App$\tProject $2\t$2/$1");
 
         Assert.Equal(("Project Alpha", "Alpha/Notes.txt"), Document(retreiver, "app", "Notes.txt - Alpha - App"));
     }
