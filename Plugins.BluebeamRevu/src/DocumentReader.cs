@@ -42,7 +42,6 @@ internal static class DocumentReader
     {
         reader.ReadUInt32();
         reader.ReadInt64();
-        var recordCount = reader.ReadUInt32();
-        return recordCount;
+        return reader.ReadUInt32();
     }
 }

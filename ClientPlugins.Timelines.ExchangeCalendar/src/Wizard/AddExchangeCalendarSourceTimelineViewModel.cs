@@ -239,9 +239,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
         {
             var exchangeCalendarTimeline = (ExchangeCalendarTimeline)State.EditedTimeline;
 
-            var calendarListTask = calenderService.GetCalendarViewModelItems();
-
-            CalendarList = await calendarListTask;
+            CalendarList = await calenderService.GetCalendarViewModelItems();
 
             if (exchangeCalendarTimeline != null &&
                 exchangeCalendarTimeline.SelectedCalendars != null)

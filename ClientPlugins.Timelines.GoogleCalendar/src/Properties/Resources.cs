@@ -23,7 +23,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Properties
     {
       get
       {
-        if (object.ReferenceEquals((object) Resources.resourceMan, (object) null))
+        if (object.ReferenceEquals(Resources.resourceMan, null))
           Resources.resourceMan = new System.Resources.ResourceManager(StringLookup.GetString(15429), typeof (Resources).Assembly);
         return Resources.resourceMan;
       }

@@ -53,7 +53,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
       get => this.backgroundColor;
       set
       {
-        if (object.ReferenceEquals((object) this.backgroundColor, (object) value))
+        if (object.ReferenceEquals(this.backgroundColor, value))
           return;
         this.backgroundColor = value;
         this.OnPropertyChanged(StringLookup.GetString(16206));
@@ -77,7 +77,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
       PropertyChangedEventHandler changedEventHandler = this.PropertyChanged;
       if (changedEventHandler == null)
         return;
-      changedEventHandler((object) this, new PropertyChangedEventArgs(propertyName));
+      changedEventHandler(this, new PropertyChangedEventArgs(propertyName));
     }
 
     public event PropertyChangedEventHandler PropertyChanged = delegate { };

@@ -8,7 +8,7 @@ namespace Plugins.Brave;
 
 public class Brave92Automation : IAutomationDocumentRetreiver
 {
-  private readonly Microsoft.Extensions.Logging.ILogger<Brave92Automation> _logger;
+  private readonly ILogger<Brave92Automation> _logger;
   private readonly AutomationPath _path;
 
   public Brave92Automation(ILoggerFactory loggerFactory)
@@ -22,7 +22,7 @@ public class Brave92Automation : IAutomationDocumentRetreiver
     rules[EmbeddedDataReader.GetInt(6)] = new AutomationNodeRule(ControlType.ToolBar, null);
     rules[EmbeddedDataReader.GetInt(7)] = new AutomationNodeRule(ControlType.Group, null);
     rules[EmbeddedDataReader.GetInt(2)] = new AutomationNodeRule(ControlType.Edit, null);
-    this._path = new AutomationPath(rules, (Microsoft.Extensions.Logging.ILogger) this._logger, EmbeddedDataReader.GetInt(3) != 0);
+    this._path = new AutomationPath(rules, this._logger, EmbeddedDataReader.GetInt(3) != 0);
   }
 
   public bool TestRules(nint windowHandle)
@@ -33,9 +33,8 @@ public class Brave92Automation : IAutomationDocumentRetreiver
 
   public DocumentInfo GetDocumentFromProcess(nint windowHandle)
   {
-    string textValue = this._path.GetTextValue(windowHandle);
-    System.Uri uri = UrlHelper.ParseUrl(textValue);
-    return uri != (System.Uri) null ? new DocumentInfo()
+    System.Uri uri = UrlHelper.ParseUrl(this._path.GetTextValue(windowHandle));
+    return uri != null ? new DocumentInfo()
     {
       DocumentGroupName = uri.Host,
       DocumentName = uri.ToString(),
