@@ -41,36 +41,21 @@ namespace ClientPlugins.Timelines.GoogleCalendar
         }
     }
 
-    public class
-        GoogleCalendarPluginServiceConfigurator
-        : ManicTime.IServiceConfigurator
+    public class GoogleCalendarPluginServiceConfigurator : ManicTime.IServiceConfigurator
     {
-        private readonly PluginContext m_serviceContainerProvider;
-        public
-            GoogleCalendarPluginServiceConfigurator(
-                PluginContext pluginContext
-            )
+        private readonly PluginContext _pluginContext;
+
+        public GoogleCalendarPluginServiceConfigurator(PluginContext pluginContext)
         {
-            m_serviceContainerProvider =
-                pluginContext;
+            _pluginContext = pluginContext;
         }
 
-        public
-            void
-            ConfigureServices(
-                IServiceCollection services
-            )
+        public void ConfigureServices(IServiceCollection services)
         {
-            services.AddSingleton(
-                new GoogleCalendarService(
-                    m_serviceContainerProvider.ContentDir
-                )
-            );
+            services.AddSingleton(new GoogleCalendarService(_pluginContext.ContentDir));
             services.AddSingleton<GoogleCalendarDayViewLoader>();
             services.AddSingleton<GoogleCalendarImporter>();
-            services.AddSingleton<
-                GoogleCalendarActivityFetcher
-            >();
+            services.AddSingleton<GoogleCalendarActivityFetcher>();
             services.AddTransient<AddGoogleCalendarTimelineViewModel>();
         }
     }

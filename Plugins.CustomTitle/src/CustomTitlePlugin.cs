@@ -11,32 +11,32 @@ namespace Plugins.CustomTitle;
 [Plugin]
 public class CustomTitlePlugin : IDisposable
 {
-	readonly CustomTitleRetreiver __customTitleRetreiver;
-	readonly JumpListRecentFileRetriever __jumpListRecentFileRetriever;
-	readonly IDisposable __isEnabledSubscription;
+	readonly CustomTitleRetreiver _customTitleRetreiver;
+	readonly JumpListRecentFileRetriever _jumpListRecentFileRetriever;
+	readonly IDisposable _isEnabledSubscription;
 
 	public CustomTitlePlugin(GlobalAppSettings appSettings, JumpListRecentFileRetriever jumpListRecentFileRetriever, CustomTitleRetreiver customTitleRetreiver)
 	{
-		__jumpListRecentFileRetriever = jumpListRecentFileRetriever;
+		_jumpListRecentFileRetriever = jumpListRecentFileRetriever;
 
-		__isEnabledSubscription = appSettings.SafeSubscribe(__OnSettingsChange);
+		_isEnabledSubscription = appSettings.SafeSubscribe(OnSettingsChange);
 		IGlobalAppSettingsSnapshot appSettingsSnapshot = appSettings.GetSnapshot();
 
-		__OnSettingsChange(appSettingsSnapshot);
+		OnSettingsChange(appSettingsSnapshot);
 
-		__customTitleRetreiver = customTitleRetreiver;
+		_customTitleRetreiver = customTitleRetreiver;
 
-		__MoveOldRules(Path.Combine(appSettingsSnapshot.DataDir(), "CustomTitleRules\\__AppDefaultRules.json"), __customTitleRetreiver.GetLocalRulesFilePath());
-		__EnsureDefaultRulesFileExists(__customTitleRetreiver.GetLocalRulesFilePath());
+		MoveOldRules(Path.Combine(appSettingsSnapshot.DataDir(), "CustomTitleRules\\__AppDefaultRules.json"), _customTitleRetreiver.GetLocalRulesFilePath());
+		EnsureDefaultRulesFileExists(_customTitleRetreiver.GetLocalRulesFilePath());
 	}
 
-	void __OnSettingsChange(IGlobalAppSettingsSnapshot appSettings)
+	void OnSettingsChange(IGlobalAppSettingsSnapshot appSettings)
 	{
 		bool isEnabled = appSettings.Get<bool?>(Resources.IsEnabledSettingKey) ?? false;
-		__jumpListRecentFileRetriever.SetIsEnabled(isEnabled);
+		_jumpListRecentFileRetriever.SetIsEnabled(isEnabled);
 	}
 
-	void __MoveOldRules(string oldPath, string newPath)
+	void MoveOldRules(string oldPath, string newPath)
 	{
 		try
 		{
@@ -53,7 +53,7 @@ public class CustomTitlePlugin : IDisposable
 
 			if (!File.Exists(newPath))
 			{
-				__EnsureDirectoryExists(newPath);
+				EnsureDirectoryExists(newPath);
 				File.Move(oldPath, newPath);
 				return;
 			}
@@ -70,13 +70,13 @@ public class CustomTitlePlugin : IDisposable
 		}
 	}
 
-	void __EnsureDefaultRulesFileExists(string defaultRulesFilePath)
+	void EnsureDefaultRulesFileExists(string defaultRulesFilePath)
 	{
 		try
 		{
 			if (!File.Exists(defaultRulesFilePath))
 			{
-				__EnsureDirectoryExists(defaultRulesFilePath);
+				EnsureDirectoryExists(defaultRulesFilePath);
 				File.WriteAllText(defaultRulesFilePath, Resource.DefaultMessage);
 				ApplicationLog.WriteInfo(StringResources.GetString(9651), defaultRulesFilePath);
 			}
@@ -87,7 +87,7 @@ public class CustomTitlePlugin : IDisposable
 		}
 	}
 
-	static void __EnsureDirectoryExists(string filePath)
+	static void EnsureDirectoryExists(string filePath)
 	{
 		string? directoryPath = Path.GetDirectoryName(filePath);
 		if (directoryPath is not null && !Directory.Exists(directoryPath))
@@ -98,7 +98,7 @@ public class CustomTitlePlugin : IDisposable
 
 	public void Dispose()
 	{
-		__isEnabledSubscription.Dispose();
-		__customTitleRetreiver.Dispose();
+		_isEnabledSubscription.Dispose();
+		_customTitleRetreiver.Dispose();
 	}
 }

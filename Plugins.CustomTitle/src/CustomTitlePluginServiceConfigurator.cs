@@ -7,17 +7,17 @@ namespace Plugins.CustomTitle;
 
 public class CustomTitlePluginServiceConfigurator : IServiceConfigurator
 {
-	readonly PluginContext __pluginContext;
+	readonly PluginContext _pluginContext;
 
 	public CustomTitlePluginServiceConfigurator(PluginContext pluginContext)
 	{
-		__pluginContext = pluginContext;
+		_pluginContext = pluginContext;
 	}
 
 	public void ConfigureServices(IServiceCollection services)
 	{
 		JumpListRecentFileRetriever jumpListRecentFileRetriever = new JumpListRecentFileRetriever();
-		CustomTitleRetreiver titleRetreiver = new CustomTitleRetreiver(__pluginContext.AssemblyDir, __pluginContext.ContentDir, jumpListRecentFileRetriever);
+		CustomTitleRetreiver titleRetreiver = new CustomTitleRetreiver(_pluginContext.AssemblyDir, _pluginContext.ContentDir, jumpListRecentFileRetriever);
 		services.AddSingleton(titleRetreiver);
 		services.AddSingleton(jumpListRecentFileRetriever);
 		services.AddSingleton<IDocumentRetreiver>(titleRetreiver);

@@ -140,8 +140,8 @@ namespace Plugins.CustomTitle
                             if (jumpListRecentFileRetriever.IsEnabled)
                             {
                                 var jumpListResult = jumpListRecentFileRetriever.GetRecentFilePathDocument(matchingTitle, application.ProcessId.Value);
-                                jumpListPath = jumpListResult.Item1;
-                                bool isFinal = jumpListResult.Item2;
+                                jumpListPath = jumpListResult.Path;
+                                bool isFinal = jumpListResult.IsFinal;
 
                                 result = new DocumentInfo
                                 {

@@ -53,10 +53,10 @@ namespace Plugins.CustomTitle
         }
 
         private (string? TrackingName, string? DocumentPath, DateTimeOffset? lastModified) GetNewerDocument(
-            string searchPattern)
+            string searchString)
         {
             RefreshCache();
-            return GetNewerDocument(searchPattern, _cachedDestinations.Values.ToArray());
+            return GetNewerDocument(searchString, _cachedDestinations.Values.ToArray());
         }
 
         private (string? TrackingName, string? DocumentPath, DateTimeOffset?) GetNewerDocument(
@@ -122,7 +122,7 @@ namespace Plugins.CustomTitle
                         return new
                         {
                             FilePath = x.Entry.Path,
-                            DocumentPath = Path.GetFileName(x.Entry.Path),
+                            FileName = Path.GetFileName(x.Entry.Path),
                             LastModified = x.Entry.LastModified,
                             TrackingName = x.AppId,
                         };
@@ -135,7 +135,7 @@ namespace Plugins.CustomTitle
                 .Where(x => x is not null)
                 .OrderByDescending(x => x!.LastModified)
                 .ToArray()
-                .FirstOrDefault(x => IsDirectChildOf(x!.DocumentPath, searchString));
+                .FirstOrDefault(x => IsDirectChildOf(x!.FileName, searchString));
 
             return document switch
             {
@@ -145,10 +145,10 @@ namespace Plugins.CustomTitle
         }
 
 
-        private void RefreshCache(AutomaticDestinationWithTimestamp? ignoreMe = null)
+        private void RefreshCache(AutomaticDestinationWithTimestamp? onlyDestination = null)
         {
 
-            var files = GetFiles(ignoreMe?.AutomaticDestination.SourceFile);
+            var files = GetFiles(onlyDestination?.AutomaticDestination.SourceFile);
 
             for (var i = 0; i < files.Length; i++)
             {
@@ -191,16 +191,16 @@ namespace Plugins.CustomTitle
                 return new RecentFileEntry(filePath, name, lastwritetime);
             }
         }
-        private RecentFileEntry[] GetFiles(string? ignoreFilePath)
+        private RecentFileEntry[] GetFiles(string? onlyFilePath)
         {
-            if (ignoreFilePath is not null)
+            if (onlyFilePath is not null)
             {
-                FileInfo file = new FileInfo(ignoreFilePath);
-                var fileInfo = RecentFileEntry.Create(ignoreFilePath, file.LastWriteTime);
+                FileInfo file = new FileInfo(onlyFilePath);
+                var entry = RecentFileEntry.Create(onlyFilePath, file.LastWriteTime);
 
                 return
                 [
-                    fileInfo,
+                    entry,
                 ];
             }
             var fileInfos = new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Microsoft\Windows\Recent\AutomaticDestinations")).GetFiles("*.automaticDestinations-ms")
@@ -211,18 +211,18 @@ namespace Plugins.CustomTitle
         }
 
         internal static bool IsDirectChildOf(
-            string? extension,
+            string? fileName,
             string searchString)
         {
-            if (string.IsNullOrEmpty(extension))
+            if (string.IsNullOrEmpty(fileName))
             {
                 return false;
             }
-            if (!extension.StartsWith(searchString, StringComparison.OrdinalIgnoreCase))
+            if (!fileName.StartsWith(searchString, StringComparison.OrdinalIgnoreCase))
             {
                 return false;
             }
-            var remainder = extension.Substring(searchString.Length);
+            var remainder = fileName.Substring(searchString.Length);
             if (remainder.StartsWith("-"))
             {
                 //validate there's only 1 "-" in remainder
@@ -231,9 +231,9 @@ namespace Plugins.CustomTitle
             return remainder == string.Empty;
         }
 
-        private bool IsTooOld(AutomaticDestinationWithTimestamp destinationListEntries)
+        private bool IsTooOld(AutomaticDestinationWithTimestamp destination)
         {
-            return destinationListEntries.Timestamp < DateTime.Today.Subtract(_howOld);
+            return destination.Timestamp < DateTime.Today.Subtract(_howOld);
         }
 
         private bool IsValidExtension(RecentFileEntry fileSystemInfo)

@@ -115,10 +115,10 @@ public partial class BluebeamRevuRetriever : DocumentRetreiverBase
 
         // Keep the latest records for files with duplicates
         setIndexByProductMajorVersion[productMajorPart] = ReadSetIndex(indexFile)
-            .Select(setEntry => new { First = Path.GetFileNameWithoutExtension(setEntry.FileName), Second = setEntry })
-            .GroupBy(item => item.First)
-            .Select(group => group.OrderByDescending(item => item.Second.LastWriteTimeUtc).First())
-            .ToDictionary(itm => itm.First, itm => itm.Second);
+            .Select(setEntry => new { SetName = Path.GetFileNameWithoutExtension(setEntry.FileName), Entry = setEntry })
+            .GroupBy(item => item.SetName)
+            .Select(group => group.OrderByDescending(item => item.Entry.LastWriteTimeUtc).First())
+            .ToDictionary(itm => itm.SetName, itm => itm.Entry);
 
         indexModificationDate[productMajorPart] = indexFile.LastWriteTimeUtc;
     }

@@ -31,7 +31,7 @@ namespace ManicTime.Client.Plugins.Brave
             {
                 try
                 {
-                    return GetWindowTitle(window, aeRoot.Current.Name);
+                    return IsPrivateByTitle(window, aeRoot.Current.Name);
                 }
                 catch (Exception e)
                 {
@@ -55,7 +55,7 @@ namespace ManicTime.Client.Plugins.Brave
             return null;
         }
 
-        private bool GetWindowTitle(nint windowHandle, string windowTitle)
+        private bool IsPrivateByTitle(nint windowHandle, string windowTitle)
         {
             string? name = GetWindowText(windowHandle);
             if (!windowTitle.StartsWith(name!, StringComparison.OrdinalIgnoreCase))
@@ -74,8 +74,8 @@ namespace ManicTime.Client.Plugins.Brave
 
         private bool CheckUserProfilePage(nint windowHandle, string user)
         {
-            var moves = _userProfileAutomation.TestRules(windowHandle, user);
-            if (!moves)
+            var profileButtonFound = _userProfileAutomation.TestRules(windowHandle, user);
+            if (!profileButtonFound)
                 return true;
             var profile = _userProfileAutomation.GetUserProfile(windowHandle, user);
             if (profile is null)
