@@ -8,6 +8,7 @@ using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Groups;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared;
+using Finkit.ManicTime.Shared.CustomColorPicker;
 using Finkit.ManicTime.Shared.DayStartShifting;
 using Finkit.ManicTime.Shared.Helpers;
 using System;
@@ -185,7 +186,10 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                         return (outlookCalendar.Color);
                 }
 
-                return ColorHelper.RgbValuesToColor(171, 163, 44);
+                return ColorHelper.RgbValuesToColor(
+                    CustomColorPickerWindow.OutlookDefaultBubbleRed,
+                    CustomColorPickerWindow.OutlookDefaultBubbleGreen,
+                    CustomColorPickerWindow.OutlookDefaultBubbleBlue);
             }
 
             bool ImportCalendarEvents()
