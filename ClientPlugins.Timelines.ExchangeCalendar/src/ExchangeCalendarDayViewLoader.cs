@@ -49,8 +49,6 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 {
                     foreach (var selectedTimeline in selectedTimelines)
                     {
-                        int id = 1;
-
                         List<Activity> timelineActivities = new List<Activity>();
                         Group MyGroup() => _timelineEntityFactory.Create<Group>(selectedTimeline);
                         Activity MyActivity() => _timelineEntityFactory.Create<Activity>(selectedTimeline);

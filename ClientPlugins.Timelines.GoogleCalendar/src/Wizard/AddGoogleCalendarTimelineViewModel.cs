@@ -196,7 +196,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             return userCredential != null;
         }
 
-        private bool GetAddEditTimelineModel()
+        private bool AddOrUpdateTimeline()
         {
             ConnectionStatusVisible = false;
 
@@ -242,9 +242,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             return true;
         }
 
-        private bool GetAddEditTimelineModelOnDispatcher()
+        private bool AddOrUpdateTimelineOnDispatcher()
         {
-            return Application.Current.Dispatcher.Invoke<bool>(GetAddEditTimelineModel);
+            return Application.Current.Dispatcher.Invoke<bool>(AddOrUpdateTimeline);
         }
 
         public override WizardModel<TimelineEditorWizardState> GetNextPage()
@@ -254,7 +254,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
         public override async Task<bool> CanMoveToNextPage()
         {
-            return await Task.Factory.StartNew(GetAddEditTimelineModelOnDispatcher);
+            return await Task.Factory.StartNew(AddOrUpdateTimelineOnDispatcher);
         }
 
         public override bool IsLastPage
