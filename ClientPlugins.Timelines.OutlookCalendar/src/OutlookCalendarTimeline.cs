@@ -4,14 +4,14 @@ using System.Collections.Generic;
 
 namespace ClientPlugins.Timelines.OutlookCalendar
 {
-    public class OutlookCalendarTimeline : Finkit.ManicTime.Plugins.Timelines.Timeline
+    public class OutlookCalendarTimeline : Timeline
     {
-        public List<ClientPlugins.Timelines.OutlookCalendar.OutlookCalendar> OutlookCalendars { 
+        public List<OutlookCalendar> OutlookCalendars { 
             get {
-                List<ClientPlugins.Timelines.OutlookCalendar.OutlookCalendar> outlookCalendars = base.GetPropertyValueOrDefault<List<ClientPlugins.Timelines.OutlookCalendar.OutlookCalendar>>("OutlookCalendars");
+                List<OutlookCalendar> outlookCalendars = base.GetPropertyValueOrDefault<List<OutlookCalendar>>("OutlookCalendars");
                 if(outlookCalendars == null)
                 {
-                    return OutlookCalendars = new List<ClientPlugins.Timelines.OutlookCalendar.OutlookCalendar>();
+                    return OutlookCalendars = new List<OutlookCalendar>();
                 }
                 return outlookCalendars;
             }
@@ -31,7 +31,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             set { Properties["UseCategories"] = value; }
         }
 
-        public OutlookCalendarTimeline(TimelineType timelineType, string typeName, string genericTypeName, Func<Finkit.ManicTime.Plugins.Timelines.Timeline, string> getDefaultDisplayName) : base(timelineType, typeName, genericTypeName, getDefaultDisplayName)
+        public OutlookCalendarTimeline(TimelineType timelineType, string typeName, string genericTypeName, Func<Timeline, string> getDefaultDisplayName) : base(timelineType, typeName, genericTypeName, getDefaultDisplayName)
         {
         }
     }

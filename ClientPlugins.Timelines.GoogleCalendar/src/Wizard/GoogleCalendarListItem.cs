@@ -74,10 +74,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
     protected void OnPropertyChanged(string propertyName)
     {
-      PropertyChangedEventHandler changedEventHandler = this.PropertyChanged;
-      if (changedEventHandler == null)
-        return;
-      changedEventHandler(this, new PropertyChangedEventArgs(propertyName));
+      this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }
 
     public event PropertyChangedEventHandler PropertyChanged = delegate { };
